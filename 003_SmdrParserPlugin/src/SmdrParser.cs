@@ -120,11 +120,7 @@ namespace SmdrParserPlugin
             DateTime finish = default(DateTime);
             DateTime soruceDate = _smdrArrivedString.ArrivedTime;
             DateTime timeFromSmdr = default(DateTime);
-            // Without dates in the text, the end date is the arrival day at midnight and the end
-            // time is the arrival time of day. The start is then derived from these.
-            DateTime realFinishDate = m_parseConfig.GetDateFromText ? default(DateTime) : soruceDate.Subtract(soruceDate.TimeOfDay);
             TimeSpan startTime = default(TimeSpan);
-            TimeSpan realFinishTime = m_parseConfig.GetDateFromText ? default(TimeSpan) : soruceDate.TimeOfDay;
 
             TimeSpan oneDaySpan = new TimeSpan(1, 0, 0, 0);
 
@@ -154,7 +150,14 @@ namespace SmdrParserPlugin
                     {
                         throw new XmlConfigException(String.Format("Parser config is null. Current config path: [{0}].", m_currentConfigPath), smdrString);
                     }
+
+                    GetDataFromSmdr();
                 }
+
+                // Without dates in the text, the end date is the arrival day at midnight and the end
+                // time is the arrival time of day. The start is then derived from these.
+                DateTime realFinishDate = m_parseConfig.GetDateFromText ? default(DateTime) : soruceDate.Subtract(soruceDate.TimeOfDay);
+                TimeSpan realFinishTime = m_parseConfig.GetDateFromText ? default(TimeSpan) : soruceDate.TimeOfDay;
 
                 // Проверка на то, что длина строки соответствует данным в конфиге
                 if (m_parseConfig.PackageLength != null)

@@ -5,10 +5,6 @@ namespace SmdrParserPlugin.Data
     using System.Linq;
     using System.Xml.Serialization;
 
-    using SmdrParserPlugin.Views.Helpers;
-
-    using SmdrCommon.Loger;
-
     using SmdrParserPlugin.Helpers;
 
     /// <summary>

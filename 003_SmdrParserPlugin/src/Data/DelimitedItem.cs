@@ -10,12 +10,6 @@ namespace SmdrParserPlugin.Data
     {
         #region Fields
 
-        /// <summary>
-        /// Separator and SeparatoXaml read the inherited field, not this one. Within this class,
-        /// only Clone reads this field.
-        /// </summary>
-        private string m_separator = SEPARATOR;
-
         private List<FixedPositionItem> m_varsArray = new List<FixedPositionItem>();
 
         #endregion
@@ -45,7 +39,7 @@ namespace SmdrParserPlugin.Data
             ValTypeEnum _valType = ValTypeEnum.str,
             List<FixedPositionItem> _varsArray = null) : base(_name, _pos, _valType)
         {
-            this.m_separator = _separator;
+            this.separator = _separator;
             if (_varsArray != null)
             {
                 this.m_varsArray = _varsArray;
@@ -58,7 +52,7 @@ namespace SmdrParserPlugin.Data
             SmdrData _parentSmdr = null, bool _isNeed = false, string _format = null, int? _multiplier = null, string _value = null) 
             : base(_name, _pos, _valType, _fieldType, _parentSmdr, _isNeed, _format, _multiplier, _value)
         {
-            this.m_separator = _separator;
+            this.separator = _separator;
             this.m_length = _length;
         }
         #endregion
@@ -163,7 +157,7 @@ namespace SmdrParserPlugin.Data
             var newItem = new DelimitedItem(
                 this.EnumName,
                 this.Position,
-                this.m_separator,
+                this.Separator,
                 this.Length,
                 this.Var.Type,
                 this.FieldsCallTypeModel,

@@ -37,7 +37,7 @@ namespace SmdrParserPlugin.Data
             : base(_name, _pos, _valType, _fieldCallType, _parentSmdr, _isNeed, _format, _multiplier, _value)
         {
             m_length = _length;
-            m_separator = _separator;
+            separator = _separator;
         }
 
         /// <summary>

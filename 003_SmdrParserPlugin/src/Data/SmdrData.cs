@@ -9,7 +9,6 @@ using System.Windows;
 using SmdrCommon;
 using SmdrParserPlugin.Exceptions;
 using SmdrParserPlugin.Helpers;
-using SmdrParserPlugin.XamlControls;
 using System.Xml.Serialization;
 
 #endregion
@@ -491,7 +490,7 @@ namespace SmdrParserPlugin.Data
 			    {
 				    foreach (FixedPositionItem item in _data.FieldsArr.First(a => a.FieldsType == group.FieldsType).Vars)
 				    {
-					    FixedPositionItem item1 = item.Clone();
+					    FixedPositionItem item1 = (FixedPositionItem)item.Clone();
 						group.Vars.Add(item1);
 				    }
 			    }
@@ -499,7 +498,7 @@ namespace SmdrParserPlugin.Data
 			    {
 					foreach (DelimitedItem item in _data.FieldsArr.First(a => a.FieldsType == group.FieldsType).Vars)
 				    {
-					    DelimitedItem item1 = item.Clone();
+					    DelimitedItem item1 = (DelimitedItem)item.Clone();
 						group.Vars.Add(item1);
 				    }
 			    }
@@ -1215,11 +1214,11 @@ namespace SmdrParserPlugin.Data
 		{
 			switch (_direction)
 			{
-				case (CallPartTypeEnum.Income):
+				case (CallPartTypeEnum.Incoming):
 					{
 						return FieldsTypeEnum.Income;
 					}
-				case (CallPartTypeEnum.Outgoing):
+				case (CallPartTypeEnum.Outcoming):
 					{
 						return FieldsTypeEnum.Outgoing;
 					}

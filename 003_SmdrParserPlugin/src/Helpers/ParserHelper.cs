@@ -13,7 +13,7 @@ namespace SmdrParserPlugin.Helpers
     /// Helpers that read a stored SMDR layout and turn raw record text into dates, times and cut
     /// substrings.
     /// </summary>
-    public class ParserHelper
+    public static class ParserHelper
     {
         public static  readonly char UnixTimeFormatChar =  'U';
         public static readonly char IntegerSecondsTag = 'S';
@@ -146,7 +146,7 @@ namespace SmdrParserPlugin.Helpers
         {
             try
             {
-                String[] _conditions = Regex.Split(_conditionString, @"; """);
+                String[] _conditions = Regex.Split(_conditionString, @"; (?="")");
                 foreach (String _condition in _conditions)
                 {
                     String[] _maskAndPosition = Regex.Split(_condition, @"""-");
@@ -211,7 +211,7 @@ namespace SmdrParserPlugin.Helpers
         /// <summary>
         /// Unmapped errors fall through to an empty string, the same result as Empty.
         /// </summary>
-        public static String ConvertError(ParserError _error)
+        public static String ConvertError(this ParserError _error)
         {
             switch (_error)
             {
@@ -340,7 +340,7 @@ namespace SmdrParserPlugin.Helpers
         /// Strips the colons from the resource labels. Empty maps to the Choose label. Unknown
         /// names give null.
         /// </summary>
-        public static String NameEnumConverter (VarNameEnum _name)
+        public static String NameEnumConverter (this VarNameEnum _name)
         {
             switch (_name)
             {
@@ -361,7 +361,7 @@ namespace SmdrParserPlugin.Helpers
             }
             return null;
         }
-        public static bool TryParseFormated(String _value, String _format, out DateTime _time)
+        public static bool TryParseFormated(this String _value, String _format, out DateTime _time)
         {
             _time = new DateTime();
             // An empty format also passes this test, so it is read as Unix seconds.

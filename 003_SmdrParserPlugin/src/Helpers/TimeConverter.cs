@@ -57,7 +57,7 @@ namespace SmdrParserPlugin.Helpers
         /// <summary>
         /// Only date, time and duration fields hold format strings that get translated.
         /// </summary>
-        public static Boolean IsTime(VarNameEnum _name) {
+        public static Boolean IsTime(this VarNameEnum _name) {
             switch (_name)
             {
                 case VarNameEnum.EndTime:
