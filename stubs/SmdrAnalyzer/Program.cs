@@ -10,7 +10,7 @@ namespace SmdrAnalyzer
         /// <summary>
         /// The parser type that the configurator stores for the host.
         /// </summary>
-        private const string PARSER_TYPE = "SmdrParserPlugin.SmdrParser, SmdrParserPlugin";
+        private const string PARSER_TYPE = "SmdrParserPlugin.SmdrParser";
 
         public static int Main(string[] _args)
         {
@@ -21,7 +21,8 @@ namespace SmdrAnalyzer
             }
 
             SmdrParserPlugin.Properties.Settings.Default.XmlParserConfigsFolder = _args[0];
-            var parser = (IPbxDataParser)Activator.CreateInstance(Type.GetType(PARSER_TYPE, true), _args[1]);
+            Type parserType = typeof(SmdrParserPlugin.Properties.Settings).Assembly.GetType(PARSER_TYPE, true);
+            var parser = (IPbxDataParser)Activator.CreateInstance(parserType, _args[1]);
 
             var lines = new QueueEx<ArrivedString>();
             string line;
