@@ -25,15 +25,15 @@ namespace ParserConfigurator.Helpers
 
                 // Null counts as the standard parser. A value that is not a ParserTypeEnum throws
                 // here and ends in the false return below.
-                var parserType = (value == null) ? ParserTypeEnum.Standart : (ParserTypeEnum)value;
+                var parserType = (value == null) ? ParserTypeEnum.FixedPosition : (ParserTypeEnum)value;
 
                 switch (parserType)
                 {
                     //Стандартный парсер
-                    case ParserTypeEnum.Standart:
+                    case ParserTypeEnum.FixedPosition:
                         return ((bool)parameter) ? Visibility.Visible : Visibility.Collapsed;
                     //Инвертированный
-                    case ParserTypeEnum.StandartInversed:
+                    case ParserTypeEnum.Delimited:
                         return ((bool)parameter) ? Visibility.Collapsed : Visibility.Visible;
                     // Any other parser type is shown like the inverted one.
                     default:

@@ -12,7 +12,7 @@ namespace ParserConfigurator.Helpers
     internal class VarNameVaildation : ValidationRule
     {
         /// <summary>
-        /// Only NoVarName is rejected. Every other field passes.
+        /// Only Empty is rejected. Every other field passes.
         /// </summary>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
@@ -24,7 +24,7 @@ namespace ParserConfigurator.Helpers
                 switch (varName)
                 {
                     /*Не задано значение имени тега*/
-                    case VarNameEnum.NoVarName:
+                    case VarNameEnum.Empty:
                         return new ValidationResult(false, Resources.EmptyError);
                 }
             }

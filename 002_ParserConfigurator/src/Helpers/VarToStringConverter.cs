@@ -53,7 +53,7 @@ namespace ParserConfigurator.Helpers
                         case VarNameEnum.StartTime:
                             return Resources.StartTime.Replace(":", "");
 
-                        case VarNameEnum.InternalLine:
+                        case VarNameEnum.IternalLine:
                             return Resources.IternalLine.Replace(":", "");
 
                         case VarNameEnum.FarNumber:
@@ -74,7 +74,7 @@ namespace ParserConfigurator.Helpers
                         case VarNameEnum.TotalDuration:
                             return Resources.TotalDuration.Replace(":", "");
 
-                        case VarNameEnum.NoVarName:
+                        case VarNameEnum.Empty:
                             return Resources.Choose;
                     }
                     // A value with no case above gets null rather than a label.
@@ -156,7 +156,7 @@ namespace ParserConfigurator.Helpers
 
                     if (varName.Equals(Resources.IternalLine.Replace(":", "")))
                     {
-                        return VarNameEnum.InternalLine;
+                        return VarNameEnum.IternalLine;
                     }
 
                     if (varName.Equals(Resources.FarNumber.Replace(":", "")))
@@ -191,12 +191,12 @@ namespace ParserConfigurator.Helpers
 
                     if (varName.Equals(Resources.Choose))
                     {
-                        return VarNameEnum.NoVarName;
+                        return VarNameEnum.Empty;
                     }
 
-                    // Any unrecognised string falls back to NoVarName, the same result as the
+                    // Any unrecognised string falls back to Empty, the same result as the
                     // Choose text.
-                    return VarNameEnum.NoVarName;
+                    return VarNameEnum.Empty;
                 }
             }
             catch (Exception ex)
@@ -233,7 +233,7 @@ namespace ParserConfigurator.Helpers
                 case VarNameEnum.StartTime:
                     return Resources.StartTime.Replace(":", "");
 
-                case VarNameEnum.InternalLine:
+                case VarNameEnum.IternalLine:
                     return Resources.IternalLine.Replace(":", "");
 
                 case VarNameEnum.FarNumber:
@@ -254,7 +254,7 @@ namespace ParserConfigurator.Helpers
                 case VarNameEnum.PositionShift:
                     return Resources.PositionShift.Replace(":", "");
 
-                case VarNameEnum.NoVarName:
+                case VarNameEnum.Empty:
                     return Resources.Choose;
 
                 default:

@@ -178,7 +178,7 @@ namespace ParserConfigurator.ViewModel
         }
 
         /// <summary>
-        /// Condition rows cannot be deleted.
+        /// Direction rows cannot be deleted.
         /// </summary>
         public bool IsDeletable
         {
@@ -186,7 +186,7 @@ namespace ParserConfigurator.ViewModel
             {
                 if (IsSelected)
                 {
-                    if (SelectedVar.EnumName != VarNameEnum.Condition)
+                    if (SelectedVar.EnumName != VarNameEnum.Direction)
                     {
                         return true;
                     }
@@ -212,7 +212,7 @@ namespace ParserConfigurator.ViewModel
         {
             get
             {
-                if (Smdr.ParseType == ParserTypeEnum.Fixed)
+                if (Smdr.ParseType == ParserTypeEnum.FixedPosition)
                 {
                     return true;
                 }
@@ -221,9 +221,9 @@ namespace ParserConfigurator.ViewModel
 
             set
             {
-                if (value && ParserType != ParserTypeEnum.Fixed)
+                if (value && ParserType != ParserTypeEnum.FixedPosition)
                 {
-                    ParserType = ParserTypeEnum.Fixed;
+                    ParserType = ParserTypeEnum.FixedPosition;
                 }
                 else if (!value && ParserType != ParserTypeEnum.Delimited)
                 {
@@ -255,9 +255,9 @@ namespace ParserConfigurator.ViewModel
                     ParserType = ParserTypeEnum.Delimited;
                     NotifyPropertyChanged("Smdr");
                 }
-                else if (!value && ParserType != ParserTypeEnum.Fixed)
+                else if (!value && ParserType != ParserTypeEnum.FixedPosition)
                 {
-                    ParserType = ParserTypeEnum.Fixed;
+                    ParserType = ParserTypeEnum.FixedPosition;
                 }
                 Smdr.DisplayFields = SortDisplayAsInGUI();
                 Smdr.TestParse();
@@ -339,7 +339,7 @@ namespace ParserConfigurator.ViewModel
             set
             {
                 SelectedVar.Var.Type = value;
-                IsNotCollection = (SelectedVar.Var.Type != ValTypeEnum.Collection);
+                IsNotCollection = (SelectedVar.Var.Type != ValTypeEnum.coll);
                 NotifyPropertyChanged("ValType");
             }
         }
@@ -383,7 +383,7 @@ namespace ParserConfigurator.ViewModel
             get { return m_isNotCollection; }
             set
             {
-                MultiplierEnabled = (SelectedVar.Var.Type == ValTypeEnum.Iterative) ? true : value;
+                MultiplierEnabled = (SelectedVar.Var.Type == ValTypeEnum.num) ? true : value;
                 m_isNotCollection = value;
                 NotifyPropertyChanged("IsNotCollection");
                 NotifyPropertyChanged("IsNotCollOrDir");
@@ -621,7 +621,7 @@ namespace ParserConfigurator.ViewModel
 
         /// <summary>
         /// Order matters. The filename check comes first, then CheckConflict (which may ask the
-        /// user and rewrites the test package), then placeholder and derived Condition rows are
+        /// user and rewrites the test package), then placeholder and derived Direction rows are
         /// stripped, and only then is the file written.
         /// </summary>
         void Create()
@@ -755,7 +755,7 @@ namespace ParserConfigurator.ViewModel
 
         /// <summary>
         /// Order matters. The separator is read before conversion, items are forced to the current
-        /// parser type, parent references are set, and the InfoFields group is ensured before the
+        /// parser type, parent references are set, and the Info group is ensured before the
         /// first display rebuild. Events are hooked on the current Smdr object. IsLoaded is set
         /// before the final TestParse.
         /// </summary>
@@ -764,7 +764,7 @@ namespace ParserConfigurator.ViewModel
             CallTypes = new List<FieldsTypeEnum>();
             foreach (FieldsTypeEnum _ft in Enum.GetValues(typeof(FieldsTypeEnum)))
             {
-                if (_ft != FieldsTypeEnum.Lines)
+                if (_ft != FieldsTypeEnum.Common)
                 {
                     CallTypes.Add(_ft);
                 }
@@ -772,10 +772,10 @@ namespace ParserConfigurator.ViewModel
             // The type is unchanged here, so ChangeParserType is not run; the assignment only
             // raises the notification.
             ParserType = Smdr.ParseType;
-            var _fpFields = Smdr.FieldsArr.Where(x => x.FieldsType == FieldsTypeEnum.Lines).FirstOrDefault();
+            var _fpFields = Smdr.FieldsArr.Where(x => x.FieldsType == FieldsTypeEnum.Common).FirstOrDefault();
             if ((ParserType == ParserTypeEnum.Delimited) && (_fpFields != null) && (_fpFields.Vars.Count > 0))
             {
-                // This runs before ConvertItems, so the cast relies on the first Lines item
+                // This runs before ConvertItems, so the cast relies on the first Common item
                 // already being a DelimitedItem as loaded.
                 m_separator = ((DelimitedItem) _fpFields.Vars[0]).Separator;
             }
@@ -857,11 +857,11 @@ namespace ParserConfigurator.ViewModel
                     {
                         switch (_bi.WrongCondition)
                         {
-                            case ParserError.PosOutOfRange:
-                            case ParserError.ShortValue:
-                            case ParserError.NoMatch:
-                            case ParserError.WrongChoice:
-                            case ParserError.WrongCondition:
+                            case ParserError.WrongPosition:
+                            case ParserError.WrongLength:
+                            case ParserError.WrongFormat:
+                            case ParserError.EmptyDirection:
+                            case ParserError.UnknownError:
                                 if (Msg.Ask(Resources.WrongConditionWarn, ""))
                                 {
                                     _isWrongCondShown = true;
@@ -1023,9 +1023,9 @@ namespace ParserConfigurator.ViewModel
             {
                 foreach (var _bi in _vars)
                 {
-                    if (_type == ParserTypeEnum.Fixed)
+                    if (_type == ParserTypeEnum.FixedPosition)
                     {
-                        _con.Add((_bi is FixedPositionItem ? _bi : _bi.ConvertItem((ParserTypeEnum.Fixed))));
+                        _con.Add((_bi is FixedPositionItem ? _bi : _bi.ConvertItem((ParserTypeEnum.FixedPosition))));
                     }
                     else if (_type == ParserTypeEnum.Delimited)
                     {
@@ -1047,8 +1047,8 @@ namespace ParserConfigurator.ViewModel
         }
 
         /// <summary>
-        /// Condition rows of non-Lines groups are removed and then recreated here, so they always
-        /// reflect the current CondValue and the Lines Condition position. The previous display
+        /// Direction rows of non-Common groups are removed and then recreated here, so they always
+        /// reflect the current CondValue and the Common Direction position. The previous display
         /// order is reused only while its items are of the same class as the first item of the
         /// first group. That group must therefore hold at least one item, or First throws.
         /// </summary>
@@ -1060,8 +1060,8 @@ namespace ParserConfigurator.ViewModel
             if (Smdr.DisplayFields != null && Smdr.DisplayFields.Count() != 0 && 
                 (Smdr.DisplayFields.First().GetType() == Smdr.FieldsArr.First().Vars.First().GetType()))
             {
-                // DeleteDirCondValue has already removed Condition rows from DisplayFields, so
-                // this copy holds no stale Condition objects.
+                // DeleteDirCondValue has already removed Direction rows from DisplayFields, so
+                // this copy holds no stale Direction objects.
                 _resList.AddRange(Smdr.DisplayFields);
             }
             else
@@ -1077,7 +1077,7 @@ namespace ParserConfigurator.ViewModel
             {
                 foreach (var _var in _fg.Vars)
                 {
-                    if (_fg.FieldsType != FieldsTypeEnum.Lines)
+                    if (_fg.FieldsType != FieldsTypeEnum.Common)
                     {
                         if (!_resList.Contains(_var))
                         {
@@ -1086,9 +1086,9 @@ namespace ParserConfigurator.ViewModel
                     }
                     else
                     {
-                        // The Lines group's own Condition item is kept in the data but never shown
+                        // The Common group's own Direction item is kept in the data but never shown
                         // as a row.
-                        if (_var.EnumName != VarNameEnum.Condition)
+                        if (_var.EnumName != VarNameEnum.Direction)
                         {
                             if (!_resList.Contains(_var))
                             {
@@ -1105,7 +1105,7 @@ namespace ParserConfigurator.ViewModel
 
         private void ChangeVar(BaseItem _value)
         {
-            if (ParserType == ParserTypeEnum.Fixed)
+            if (ParserType == ParserTypeEnum.FixedPosition)
             {
                 if (_value is FixedPositionItem)
                 {
@@ -1113,7 +1113,7 @@ namespace ParserConfigurator.ViewModel
                 }
                 else
                 {
-                    m_seletctedVar = _value.ConvertItem(ParserTypeEnum.Fixed);
+                    m_seletctedVar = _value.ConvertItem(ParserTypeEnum.FixedPosition);
                 }
             }
             else
@@ -1128,7 +1128,7 @@ namespace ParserConfigurator.ViewModel
                 }
             }
 
-            IsNotCollection = (ValType != ValTypeEnum.Collection);
+            IsNotCollection = (ValType != ValTypeEnum.coll);
             if(!IsSelected)
             {
                 if ((m_initialSelectedVar == null) || (_value.EnumName != m_initialSelectedVar.EnumName))
@@ -1139,7 +1139,7 @@ namespace ParserConfigurator.ViewModel
                 }
 				if (_value != null)
 				{
-                    IsNotCollection = (_value.Var.Type != ValTypeEnum.Collection); // For NamesEnum like Condition
+                    IsNotCollection = (_value.Var.Type != ValTypeEnum.coll); // For NamesEnum like Direction
                 }
             }
             // Sometimes things gone wrong with initial selection
@@ -1160,7 +1160,7 @@ namespace ParserConfigurator.ViewModel
                 && (!IsEditing)
                 && (IsSelected)
                 && (m_seletctedVar.EnumName == m_initialSelectedVar.EnumName)
-                && (m_seletctedVar.EnumName != VarNameEnum.Delimiter)
+                && (m_seletctedVar.EnumName != VarNameEnum.Empty)
                 && (!m_seletctedVar.EqualsTo((m_initialSelectedVar))))
             {
                 IsEditing = true;
@@ -1180,13 +1180,13 @@ namespace ParserConfigurator.ViewModel
         private void CleanCorrectionField()
         {
             IsNotCollection = true;
-            SelectedVar.Var.Type = ValType = ValTypeEnum.Single;
+            SelectedVar.Var.Type = ValType = ValTypeEnum.str;
             IsNeedCallType = false;
             UpdateCorrectionField();
         }
 
         /// <summary>
-        /// Condition items are included, so every group must hold only DelimitedItem objects.
+        /// Direction items are included, so every group must hold only DelimitedItem objects.
         /// </summary>
         private void SetSeparator(string _separator)
         {
@@ -1205,22 +1205,22 @@ namespace ParserConfigurator.ViewModel
         }
 
         /// <summary>
-        /// Appends a placeholder row named Delimiter to the Lines group. FirstOrDefault is
-        /// dereferenced directly, so a Lines group must exist. The row goes at the end of the
+        /// Appends a placeholder row named Empty to the Common group. FirstOrDefault is
+        /// dereferenced directly, so a Common group must exist. The row goes at the end of the
         /// display in its current grid order, and EmptyItemClear drops it if it is still a
-        /// Delimiter at save time.
+        /// Empty at save time.
         /// </summary>
         private void AddVar()
         {
-            if (Smdr.ParseType == ParserTypeEnum.Fixed)
+            if (Smdr.ParseType == ParserTypeEnum.FixedPosition)
             {
-                _newVar = new FixedPositionItem(VarNameEnum.Delimiter, 0, 1, CommonSeparator, ValTypeEnum.Single, FieldsTypeEnum.Lines, null, false, null, null, null);
+                _newVar = new FixedPositionItem(VarNameEnum.Empty, 0, 1, CommonSeparator, ValTypeEnum.str, FieldsTypeEnum.Common, null, false, null, null, null);
             }
             else
             {
                 _newVar = new DelimitedItem();
             }
-            Smdr.FieldsArr.Where(a => a.FieldsType == FieldsTypeEnum.Lines).FirstOrDefault().Vars.Add(_newVar);
+            Smdr.FieldsArr.Where(a => a.FieldsType == FieldsTypeEnum.Common).FirstOrDefault().Vars.Add(_newVar);
             _newVar.ParentSmdr = Smdr;
             Smdr.SetEnableNameList();
             var tmp = SortDisplayAsInGUI();
@@ -1258,13 +1258,13 @@ namespace ParserConfigurator.ViewModel
             }
         }
         /// <summary>
-        /// Ensures an InfoFields group exists. AddDirCondValue skips that group.
+        /// Ensures an Info group exists. AddDirCondValue skips that group.
         /// </summary>
         private void AddInfo()
         {
-            if (Smdr.FieldsArr.Find(a => a.FieldsType == FieldsTypeEnum.InfoFields) == null)
+            if (Smdr.FieldsArr.Find(a => a.FieldsType == FieldsTypeEnum.Info) == null)
             {
-                Smdr.FieldsArr.Add(new FieldsGroup("", FieldsTypeEnum.InfoFields));   // Forced, although maybe here should be better way
+                Smdr.FieldsArr.Add(new FieldsGroup("", FieldsTypeEnum.Info));   // Forced, although maybe here should be better way
             }
         }
 
@@ -1314,7 +1314,7 @@ namespace ParserConfigurator.ViewModel
             BaseItem _currentSelected = SelectedVar; // prevent selecting bug
             Smdr.DisplayFields = null;          // I know it's stupid, but field replacements doesn't work another way.
             UpdateDisplayFields();
-            var _dcItemIndexes = Smdr.DisplayFields.Where((item) => (item.EnumName == VarNameEnum.Condition) && (item.FieldsCallTypeModel != FieldsTypeEnum.Lines)).Select(item => Smdr.DisplayFields.IndexOf(item)).ToArray();
+            var _dcItemIndexes = Smdr.DisplayFields.Where((item) => (item.EnumName == VarNameEnum.Direction) && (item.FieldsCallTypeModel != FieldsTypeEnum.Common)).Select(item => Smdr.DisplayFields.IndexOf(item)).ToArray();
             foreach (var index in _dcItemIndexes)
             {
                 // Finds the item's slot in its group before converting it, so the group and
@@ -1330,45 +1330,45 @@ namespace ParserConfigurator.ViewModel
         }
 
         /// <summary>
-        /// Only non-Lines groups lose their Condition items here. The Lines group keeps its own,
+        /// Only non-Common groups lose their Direction items here. The Common group keeps its own,
         /// because it is the source of the position copied in AddDirCondValue.
         /// </summary>
         private void DeleteDirCondValue()
         {
             foreach (FieldsGroup _fg in Smdr.FieldsArr)
             {
-                if (_fg.FieldsType != FieldsTypeEnum.Lines)
+                if (_fg.FieldsType != FieldsTypeEnum.Common)
                 {
-                    _fg.Vars.RemoveAll((i) => i.EnumName == VarNameEnum.Condition);
+                    _fg.Vars.RemoveAll((i) => i.EnumName == VarNameEnum.Direction);
                 }
             }
             if (Smdr.DisplayFields != null)
             {
-                Smdr.DisplayFields.RemoveAll(i => i.EnumName == VarNameEnum.Condition);
+                Smdr.DisplayFields.RemoveAll(i => i.EnumName == VarNameEnum.Direction);
             }
         }
 
         /// <summary>
-        /// Gives every group except InfoFields one Condition item carrying the group's CondValue.
-        /// Non-Lines groups copy their position from the Lines group's Condition item, so that item
+        /// Gives every group except Info one Direction item carrying the group's CondValue.
+        /// Non-Common groups copy their position from the Common group's Direction item, so that item
         /// must already exist or First throws.
         /// </summary>
         private void AddDirCondValue()
         {
-            if (Smdr.ParseType == ParserTypeEnum.Fixed)
+            if (Smdr.ParseType == ParserTypeEnum.FixedPosition)
             {
                 foreach (FieldsGroup _fg in Smdr.FieldsArr)
                 {
-                    if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Condition) && (_fg.FieldsType != FieldsTypeEnum.InfoFields))
+                    if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Direction) && (_fg.FieldsType != FieldsTypeEnum.Info))
                     {
                         var _item = new FixedPositionItem();
-                        _item.EnumName = VarNameEnum.Condition;
+                        _item.EnumName = VarNameEnum.Direction;
                         _item.ParentSmdr = Smdr;
                         _item.Var.Value = _fg.CondValue;
                         _item.Length = 1;
-                        if (_fg.FieldsType != FieldsTypeEnum.Lines)
+                        if (_fg.FieldsType != FieldsTypeEnum.Common)
                         {
-                            _item.Position = Smdr.FieldsArr.First((a) => a.FieldsType == FieldsTypeEnum.Lines).Vars.First((i) => i.EnumName == VarNameEnum.Condition).Position;
+                            _item.Position = Smdr.FieldsArr.First((a) => a.FieldsType == FieldsTypeEnum.Common).Vars.First((i) => i.EnumName == VarNameEnum.Direction).Position;
                         }
                         _item.FieldsCallTypeModel = _fg.FieldsType;
                         _fg.Vars.Add(_item);
@@ -1379,18 +1379,18 @@ namespace ParserConfigurator.ViewModel
             {
                 foreach (FieldsGroup _fg in Smdr.FieldsArr)
                 {
-                    if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Condition))
+                    if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Direction))
                     {
-                        if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Condition) && (_fg.FieldsType != FieldsTypeEnum.InfoFields))
+                        if (!_fg.Vars.Exists((i) => i.EnumName == VarNameEnum.Direction) && (_fg.FieldsType != FieldsTypeEnum.Info))
                         {
                             var _item = new DelimitedItem();
-                            _item.EnumName = VarNameEnum.Condition;
+                            _item.EnumName = VarNameEnum.Direction;
                             _item.ParentSmdr = Smdr;
                             _item.Var.Value = _fg.CondValue;
                             _item.Separator = ",";
-                            if (_fg.FieldsType != FieldsTypeEnum.Lines)
+                            if (_fg.FieldsType != FieldsTypeEnum.Common)
                             {
-                                _item.Position = Smdr.FieldsArr.First((a) => a.FieldsType == FieldsTypeEnum.Lines).Vars.First((i) => i.EnumName == VarNameEnum.Condition).Position;
+                                _item.Position = Smdr.FieldsArr.First((a) => a.FieldsType == FieldsTypeEnum.Common).Vars.First((i) => i.EnumName == VarNameEnum.Direction).Position;
                             }
                             _item.FieldsCallTypeModel = _fg.FieldsType;
                             _fg.Vars.Add(_item);
@@ -1401,29 +1401,29 @@ namespace ParserConfigurator.ViewModel
         }
 
         /// <summary>
-        /// Strips the derived Condition rows from non-Lines groups before writing. Each group's
+        /// Strips the derived Direction rows from non-Common groups before writing. Each group's
         /// condition value stays in CondValue.
         /// </summary>
         private void DirCondValueSave()
         {
             foreach (FieldsGroup _fg in Smdr.FieldsArr)
             {
-                if (_fg.FieldsType != FieldsTypeEnum.Lines)
+                if (_fg.FieldsType != FieldsTypeEnum.Common)
                 {
-                    _fg.Vars.RemoveAll(v => v.EnumName == VarNameEnum.Condition);
+                    _fg.Vars.RemoveAll(v => v.EnumName == VarNameEnum.Direction);
                 }
             }
         }
 
         /// <summary>
-        /// Removes the placeholder rows that AddVar creates under the name Delimiter, so a row the
+        /// Removes the placeholder rows that AddVar creates under the name Empty, so a row the
         /// user never filled in is not saved.
         /// </summary>
         private void EmptyItemClear()
         {
             foreach (FieldsGroup _fg in Smdr.FieldsArr)
             {
-                _fg.Vars.RemoveAll(i => i.EnumName == VarNameEnum.Delimiter);
+                _fg.Vars.RemoveAll(i => i.EnumName == VarNameEnum.Empty);
             }
         }
 

@@ -164,11 +164,14 @@ namespace ParserConfigurator.ViewModel
 					m_isCopy = true;
 					m_isEdit = m_isRemovable = m_isSelected = false;
 				}
-				else if (m_selectedItem.Data == null)
+				else
 				{
 					try
 					{
-						m_selectedItem.Data = ParserHelper.GetSmdrObject(FilesAndFoldersWork.GetConfigPath(SelectedItem.FileName));
+						if (m_selectedItem.Data == null)
+						{
+							m_selectedItem.Data = ParserHelper.GetSmdrObject(FilesAndFoldersWork.GetConfigPath(SelectedItem.FileName));
+						}
 						if (m_selectedItem.Data.IsStandart)
 						{
 							m_isCopy = m_isSelected = true;

@@ -110,7 +110,7 @@ namespace ParserConfigurator.Windows
         private void ShowIndex()
         {
             SmdrPatternViewModel vm = (SmdrPatternViewModel)DataContext;
-            if (vm.ParserType == ParserTypeEnum.Fixed)
+            if (vm.ParserType == ParserTypeEnum.FixedPosition)
             {
                 ShowIndexFixedItem();
                 return;
@@ -244,32 +244,32 @@ namespace ParserConfigurator.Windows
                 {
                     FixedPositionItem item = DataGrid.SelectedItem as FixedPositionItem;
                     SmdrPatternViewModel vm = DataContext as SmdrPatternViewModel;
-                    // && binds tighter than ||. An OutOfRange field is never shown. A field tied
+                    // && binds tighter than ||. A WrongPosition field is never shown. A field tied
                     // to another call type than the parsed one is skipped, unless its type is 0 or
-                    // it is CallDirection.
-                    if (item.WrongCondition == ParserError.OutOfRange
+                    // it is Direction.
+                    if (item.WrongCondition == ParserError.WrongPosition
                         || item.FieldsCallTypeModel != SmdrData.ParserDirectionConverter(vm.Smdr.ParseResult.CallPartType)
                         && item.FieldsCallTypeModel != 0
-                        && item.EnumName != VarNameEnum.CallDirection)
+                        && item.EnumName != VarNameEnum.Direction)
                     {
                         return;
                     }
-                    // An OutOfLength field runs past the sample, so it is highlighted from its
+                    // A WrongLength field runs past the sample, so it is highlighted from its
                     // position to the end.
-                    int length = item.WrongCondition != ParserError.OutOfLength
+                    int length = item.WrongCondition != ParserError.WrongLength
                         ? item.Length
                         : new TextRange(txtPackage.Document.ContentStart.GetPositionAtOffset(item.Position), txtPackage.Document.ContentEnd).Text.Length;
-                    HighLightSubstring(item.Position + 2, length, item.WrongCondition == ParserError.None ? Brushes.LightGreen : Brushes.Red);
+                    HighLightSubstring(item.Position + 2, length, item.WrongCondition == ParserError.Empty ? Brushes.LightGreen : Brushes.Red);
                     vm.HighLightedItem = item;
                 }
                 if (DataGrid.SelectedItem is DelimitedItem)
                 {
                     DelimitedItem item = DataGrid.SelectedItem as DelimitedItem;
                     SmdrPatternViewModel vm = DataContext as SmdrPatternViewModel;
-                    if (item.WrongCondition == ParserError.OutOfRange
+                    if (item.WrongCondition == ParserError.WrongPosition
                         || item.FieldsCallTypeModel != SmdrData.ParserDirectionConverter(vm.Smdr.ParseResult.CallPartType)
                         && item.FieldsCallTypeModel != 0
-                        && item.EnumName != VarNameEnum.CallDirection)
+                        && item.EnumName != VarNameEnum.Direction)
                     {
                         return;
                     }
@@ -283,7 +283,7 @@ namespace ParserConfigurator.Windows
                         return;
                     }
                     int length = parts[item.Position].Length;
-                    HighLightSubstring(startIndex + 2, length, item.WrongCondition == ParserError.None ? Brushes.LightGreen : Brushes.Red);
+                    HighLightSubstring(startIndex + 2, length, item.WrongCondition == ParserError.Empty ? Brushes.LightGreen : Brushes.Red);
                     vm.HighLightedItem = item;
                 }
             }
