@@ -221,7 +221,24 @@ namespace ParserConfigurator.ViewModel
 			set
 			{
 				m_checkedItem = value;
+				MarkCheckedItem();
 				NotifyPropertyChanged("CheckedItem");
+			}
+		}
+
+		/// <summary>
+		/// The list shows the active file by each row's IsChecked. Rows are matched by file name,
+		/// because a reload replaces every item.
+		/// </summary>
+		private void MarkCheckedItem()
+		{
+			if (m_smdrList == null)
+			{
+				return;
+			}
+			foreach (SmdrCheckListItem item in m_smdrList)
+			{
+				item.IsChecked = m_checkedItem != null && item.FileName == m_checkedItem.FileName;
 			}
 		}
 
@@ -701,6 +718,7 @@ namespace ParserConfigurator.ViewModel
 				var newFile = FindNewFile();
 				FillData();
 				AddAsterisk();
+				MarkCheckedItem();
 
 				// A newly appeared file is selected automatically.
 				if (newFile != "")
