@@ -13,16 +13,24 @@ namespace SmdrParserPlugin.Tests
 {
     /// <summary>
     /// What the configurator's exe must carry: its windows, and the default layouts that its
-    /// standalone mode writes out from the project file's list of them.
+    /// standalone mode writes out from the project file's list of them and that its analyzer
+    /// mode finds in the folder beside its own.
     /// </summary>
     public class ConfiguratorResourcesTests
     {
+        /// <summary>
+        /// The tests run from tests/bin/&lt;Configuration&gt;/net48; the exe is built beside them.
+        /// </summary>
+        public static string ConfiguratorExe()
+        {
+            DirectoryInfo output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "002_ParserConfigurator", "src", "bin", output.Parent.Name, output.Name, "ParserConfigurator.exe");
+        }
+
         [Fact]
         public void ExeCarriesTheWindowsAndEachDefaultLayoutItsProjectFileLists()
         {
-            // The tests run from tests/bin/<Configuration>/net48; the exe is built beside them.
-            DirectoryInfo output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string exe = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "002_ParserConfigurator", "src", "bin", output.Parent.Name, output.Name, "ParserConfigurator.exe");
+            string exe = ConfiguratorExe();
             Assembly assembly = Assembly.LoadFrom(exe);
             var resources = new Dictionary<string, byte[]>();
             using (var reader = new ResourceReader(assembly.GetManifestResourceStream("ParserConfigurator.g.resources")))
@@ -53,6 +61,9 @@ namespace SmdrParserPlugin.Tests
                     string written = Path.Combine(layouts.Folder, Path.GetFileName(layout.Replace('\\', '/')));
                     File.WriteAllBytes(written, resources[layout.Replace('\\', '/').ToLowerInvariant()]);
                     Assert.True(ParserHelper.GetSmdrObject(written).IsStandart);
+                    // The analyzer-mode exe lists the folder its plug-in's default setting names.
+                    string copied = Path.Combine(Path.GetDirectoryName(exe), "..", "XmlParserConfigs", Path.GetFileName(written));
+                    Assert.Equal(File.ReadAllBytes(written), File.ReadAllBytes(copied));
                 }
             }
         }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using log4net.Appender;
 using RALMEFEN.Utils;
 using Xunit;
 
@@ -11,34 +13,33 @@ namespace SmdrParserPlugin.Tests
     public class LogTests
     {
         [Fact]
-        public void ConfiguredFromFileLoggerWritesFormattedMessages()
+        public void BuiltConfigFileLogsEveryLevelToTheConfiguratorLog()
         {
             string folder = Path.Combine(Path.GetTempPath(), "smdr-log-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string logFile = Path.Combine(folder, "configurator.log");
-            string configFile = Path.Combine(folder, "ParserConfigurator.exe.config");
-            File.WriteAllText(configFile,
-                "<configuration><log4net><appender name=\"file\" type=\"log4net.Appender.FileAppender\">" +
-                "<file value=\"" + logFile + "\" /><layout type=\"log4net.Layout.PatternLayout\">" +
-                "<conversionPattern value=\"%-5level %logger %message%newline\" /></layout></appender>" +
-                "<root><level value=\"ALL\" /><appender-ref ref=\"file\" /></root></log4net></configuration>");
+            string allUsersProfile = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", folder);
             try
             {
-                Log.Instance.ConfigureFromFile(configFile);
+                Log.Instance.ConfigureFromFile(ConfiguratorResourcesTests.ConfiguratorExe() + ".config");
                 Log.ResetInstance("parserConfigurator");
 
                 Log.Instance.Debug("selected xml {0}", "StandardPbx.xml");
                 Log.Instance.Warning("couldn't populate default folder !");
                 Log.Instance.Error("SetSmdrXml(): {0}", new InvalidOperationException("denied"));
+                string logFile = log4net.LogManager.GetRepository(typeof(Log).Assembly).GetAppenders().OfType<FileAppender>().Single().File;
                 log4net.LogManager.ShutdownRepository(typeof(Log).Assembly);
 
+                // The file that the configurator's code writes when it finds no config file.
+                Assert.Equal(Path.GetFullPath(Path.Combine(folder, "Application Data/Example Vendor/SmartLogger2/SmdrParserConfigurator/logs/ParserConfigurator.log")), logFile);
                 string[] lines = File.ReadAllLines(logFile);
-                Assert.Equal("DEBUG parserConfigurator selected xml StandardPbx.xml", lines[0]);
-                Assert.Equal("WARN  parserConfigurator couldn't populate default folder !", lines[1]);
-                Assert.Equal("ERROR parserConfigurator SetSmdrXml(): System.InvalidOperationException: denied", lines[2]);
+                Assert.EndsWith(" DEBUG - selected xml StandardPbx.xml", lines[0]);
+                Assert.EndsWith(" WARN  - couldn't populate default folder !", lines[1]);
+                Assert.EndsWith(" ERROR - SetSmdrXml(): System.InvalidOperationException: denied", lines[2]);
             }
             finally
             {
+                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", allUsersProfile);
                 Directory.Delete(folder, true);
             }
         }

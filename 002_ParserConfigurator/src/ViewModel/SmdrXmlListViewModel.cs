@@ -500,10 +500,9 @@ namespace ParserConfigurator.ViewModel
 					return;
 				}
 
-				// The pattern window gets the list without the Asterisk entry. LoadXmlList adds it
-				// back after the dialog closes.
-				SmdrList.Remove(SmdrList.FirstOrDefault(s => s.FileName == Resources.AsteriskFile));
-				var cr8w = new WndSmdrPattern(SmdrList, newSmdrData, false, IsStandaloneMode);
+				// The pattern window gets a copy of the list without the Asterisk entry, so
+				// SmdrList keeps it whatever the dialog's result.
+				var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, false, IsStandaloneMode);
 				var result = cr8w.ShowDialog();
 
 				if (result != null && (bool)result)
@@ -519,9 +518,8 @@ namespace ParserConfigurator.ViewModel
 
 		private void CreateSmdrXml()
 		{
-			// find the Asterisk item and remove it
-			SmdrList.Remove(SmdrList.Where(s => s.FileName == Resources.AsteriskFile).FirstOrDefault());
-			var cr8w = new WndSmdrPattern(SmdrList, null, true, IsStandaloneMode);
+			// a copy of the list without the Asterisk item
+			var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), null, true, IsStandaloneMode);
 			var result = cr8w.ShowDialog();
 			if (result != null && (bool)result)
 			{
@@ -544,9 +542,9 @@ namespace ParserConfigurator.ViewModel
 
 		public void ChangeSmdrXml()
 		{
-			if (SelectedItem.AtsName == "Asterisk")
+			if (SelectedItem == null || SelectedItem.AtsName == "Asterisk")
 			{
-				// cannot change asterisk regular expressions
+				// nothing to change without a selection; cannot change asterisk regular expressions
 				return;
 			}
 
@@ -566,8 +564,7 @@ namespace ParserConfigurator.ViewModel
 				newSmdrData = new SmdrData(SelectedItem.FileName.Replace(FilesAndFoldersWork.XML_EXT, ""));
 			}
 
-			SmdrList.Remove(SmdrList.Where(s => s.FileName == Resources.AsteriskFile).FirstOrDefault());
-			var cr8w = new WndSmdrPattern(SmdrList, newSmdrData, true, IsStandaloneMode);
+			var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, true, IsStandaloneMode);
 			// The window may delete the file itself. The two-argument overload records which item
 			// to select afterwards.
 			cr8w.DeleteXml += RemoveXml;
@@ -678,8 +675,8 @@ namespace ParserConfigurator.ViewModel
 				}
 
 				// When the deleted file was the active one, the active choice moves to the
-				// neighbour.
-				if (m_selectedItem == m_checkedItem)
+				// neighbour. Matched by file name, as a reload replaces every item.
+				if (m_checkedItem != null && m_selectedItem.FileName == m_checkedItem.FileName)
 				{
 					CheckedItem = _nextSelectedItem;
 				}
