@@ -130,6 +130,14 @@ namespace ParserConfigurator.ViewModel
             get { return !m_isDefaultFolderItem; }
         }
 
+        /// <summary>
+        /// SmdrRecovery reloads the layout named by EditSmdr, so it needs one.
+        /// </summary>
+        public bool IsRecoverable
+        {
+            get { return EditSmdr != null; }
+        }
+
         public bool IsStandaloneMode
         {
             get { return m_isStandaloneMode; }
@@ -271,6 +279,7 @@ namespace ParserConfigurator.ViewModel
             {
                 m_editSmdr = value;
                 NotifyPropertyChanged("EditSmdr");
+                NotifyPropertyChanged("IsRecoverable");
             }
         }
 
@@ -508,17 +517,23 @@ namespace ParserConfigurator.ViewModel
         /// <summary>
         /// ChangeParserType runs while Smdr.ParseType still holds the old type. The new type is
         /// stored only afterwards, so moving this assignment changes what the conversion sees.
+        /// Rows converted to delimited then take the separator shown in the window.
         /// </summary>
         public ParserTypeEnum ParserType
         {
             get { return Smdr.ParseType; }
             set
             {
-                if (Smdr.ParseType != value)
+                ParserTypeEnum _oldType = Smdr.ParseType;
+                if (_oldType != value)
                 {
                     ChangeParserType(value);
                 }
                 Smdr.ParseType = value;
+                if (_oldType != value && value == ParserTypeEnum.Delimited)
+                {
+                    SetSeparator(m_separator);
+                }
                 NotifyPropertyChanged("ParserType");
             }
         }
@@ -671,8 +686,7 @@ namespace ParserConfigurator.ViewModel
                     _saveXmlDialog.Title = string.Format("{0} {1}", Resources.Save, Resources.ConfigurationFile);
                     _saveXmlDialog.InitialDirectory = Path.GetDirectoryName(Smdr.ExternalFileName);
                     _saveXmlDialog.FileName = Path.GetFileName(Smdr.ExternalFileName);
-                    _saveXmlDialog.ShowDialog();
-                    if (_saveXmlDialog.FileName != "")
+                    if (_saveXmlDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         if (CtrlValidation.Validate<TextBox>(m_wndSmdrPattern))
                         {
@@ -680,6 +694,7 @@ namespace ParserConfigurator.ViewModel
                             {
                                 Log.Debug("SaveCreate(): config xml changed = {0}.", _saveXmlDialog.FileName);
                                 OnRequestClose();
+                                return;
                             }
                             else
                             {
@@ -687,6 +702,9 @@ namespace ParserConfigurator.ViewModel
                             }
                         }
                     }
+                    // Not saved, the window stays open: the stripped rows come back.
+                    UpdateDisplayFields();
+                    Smdr.SetEnableNameList();
                 }
             }
             else
@@ -696,7 +714,7 @@ namespace ParserConfigurator.ViewModel
         }
         /// <summary>
         /// The mail flag must be set before saving, because only SaveCreate reads it, after a
-        /// successful write to the default folder.
+        /// successful write to the default folder. It holds only for this save.
         /// </summary>
         void SaveAndSend()
         {
@@ -704,9 +722,12 @@ namespace ParserConfigurator.ViewModel
             if(IsEditMode)
             {
                 SavePattern();
-                return;
             }
-            Create();
+            else
+            {
+                Create();
+            }
+            m_sendMail = false;
         }
 
         /// <summary>
@@ -732,6 +753,7 @@ namespace ParserConfigurator.ViewModel
                             MakeMail();
                         }
                         OnRequestClose();
+                        return;
                     }
                     else
                     {
@@ -744,6 +766,7 @@ namespace ParserConfigurator.ViewModel
                     {
                         Log.Debug("SaveCreate(): config xml changed = {0}.", Smdr.ExternalFileName);
                         OnRequestClose();
+                        return;
                     }
                     else
                     {
@@ -751,6 +774,9 @@ namespace ParserConfigurator.ViewModel
                     }
                 }
             }
+            // Not saved, the window stays open: the rows stripped for writing come back.
+            UpdateDisplayFields();
+            Smdr.SetEnableNameList();
         }
 
         /// <summary>
@@ -788,9 +814,10 @@ namespace ParserConfigurator.ViewModel
             Smdr.DirectionItemIsAdded += AddDirCondValue;
             Smdr.UpdateFields += UpdateDisplayFields;
             Smdr.GetSortedDisplay += SortDisplayAsInGUI;
-            Smdr.SetEnableNameList();
             Smdr.SetParentBaseItems();
             UpdateDisplayFields();
+            // After the last rebuild, so the re-created Direction rows get their Name lists too.
+            Smdr.SetEnableNameList();
             foreach (var item in Smdr.DisplayFields)
             {
                 item.Var.FormatXaml = item.Var.Format;
@@ -884,12 +911,13 @@ namespace ParserConfigurator.ViewModel
                     }
                 }
             }
-            // Name conflicts are checked only in the default folder. The check runs when the ID
-            // was changed from the edited entry's name, or when the ID is "Asterisk". A standard
-            // name can never be overwritten, and any other existing name needs confirmation.
+            // Name conflicts are checked only in the default folder. The check runs for a new
+            // layout, when the ID was changed from the edited entry's name, or when the ID is
+            // "Asterisk". A standard name can never be overwritten, and any other existing name
+            // needs confirmation.
             if (m_isDefaultFolderItem)
             {
-                if ((EditSmdr != null && Smdr.ID != EditSmdr.AtsName) || (Smdr.ID == "Asterisk"))
+                if (EditSmdr == null || Smdr.ID != EditSmdr.AtsName || (Smdr.ID == "Asterisk"))
                 {
                     foreach(SmdrCheckListItem _sc in SmdrCheckList)
                     {
@@ -1218,7 +1246,7 @@ namespace ParserConfigurator.ViewModel
             }
             else
             {
-                _newVar = new DelimitedItem();
+                _newVar = new DelimitedItem { Separator = CommonSeparator };
             }
             Smdr.FieldsArr.Where(a => a.FieldsType == FieldsTypeEnum.Common).FirstOrDefault().Vars.Add(_newVar);
             _newVar.ParentSmdr = Smdr;
@@ -1323,6 +1351,8 @@ namespace ParserConfigurator.ViewModel
                 Smdr.DisplayFields[index] = Smdr.DisplayFields[index].ConvertItem(Smdr.ParseType);
                 Smdr.FieldsArr.Where(a => a.FieldsType == Smdr.DisplayFields[index].FieldsCallTypeModel).First().Vars[_index] = Smdr.DisplayFields[index];
             }     
+            // The new row objects get their Name lists.
+            Smdr.SetEnableNameList();
             // First throws if no rebuilt row has the same name and group as the previous
             // selection.
             SelectedVar = _currentSelected == null ? null : Smdr.DisplayFields.First((i) => i.EnumName == _currentSelected.EnumName &&
