@@ -16,6 +16,7 @@ namespace SmdrParserPlugin.Tests
             Assert.Equal(new TimeSpan(9, 41, 0), ParserHelper.FormatDate("HH:mm", "at 09:41 ").TimeOfDay);
             Assert.Equal(new TimeSpan(9, 41, 0), ParserHelper.FormatDate("H:mm", "9:41").TimeOfDay);
             Assert.Equal(default(DateTime), ParserHelper.FormatDate("HH:mm:ss", "09:41"));
+            Assert.Equal(ParserHelper.UnixTimeStart.AddSeconds(1765707330), ParserHelper.FormatDate("U", "1765707330"));
 
             var parsed = new DateTime(2026, 12, 14, 10, 15, 30);
             Assert.Equal(parsed, ParserHelper.FormatDate("HH:mm", parsed));
@@ -88,6 +89,8 @@ namespace SmdrParserPlugin.Tests
             Assert.False("3x2".TryParseFormated("SSS", out time));
             Assert.True(" 9:05".TryParseFormated("HH:mm", out time));
             Assert.Equal(new TimeSpan(9, 5, 0), time.TimeOfDay);
+            Assert.True("14/12/2026 10:15:30".TryParseFormated("dd/MM/yyyy HH:mm:ss", out time));
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30), time);
         }
 
         [Fact]
@@ -96,7 +99,8 @@ namespace SmdrParserPlugin.Tests
             const string conditions = "\"^9\"-2,4; \"^8\"-0,2";
             const string record = "ab1234567";
 
-            Assert.Equal("1234", ParserHelper.WorkoutString(conditions, record, "95", 0));
+            Assert.Equal("12", ParserHelper.WorkoutString(conditions, record, "95", 0));
+            Assert.Equal("23", ParserHelper.WorkoutString(conditions, record, "95", 1));
             Assert.Equal("ab", ParserHelper.WorkoutString(conditions, record, "85", 0));
             Assert.Equal("58", ParserHelper.WorkoutString(conditions, record, "58", 0));
             Assert.Equal("95", ParserHelper.WorkoutString("\"^9\"-2,40", record, "95", 0));

@@ -59,6 +59,30 @@ namespace SmdrParserPlugin.Tests
                 Assert.True(pastTheEnd.IsError);
                 Assert.Equal(ResourcesEnum.WrongPosition, pastTheEnd.Result);
                 Assert.Same(pastTheEnd, smdr.FieldsArr[0].Vars.Last());
+
+                // An unnamed row past the end is not checked, and every row keeps its slot.
+                var unnamed = new FixedPositionItem(VarNameEnum.Empty, 70, 2, ",", _parentSmdr: smdr);
+                smdr.FieldsArr[0].Vars.Insert(smdr.FieldsArr[0].Vars.Count - 1, unnamed);
+                smdr.TestParse();
+                Assert.Same(unnamed, smdr.FieldsArr[0].Vars[smdr.FieldsArr[0].Vars.Count - 2]);
+                Assert.Same(pastTheEnd, smdr.FieldsArr[0].Vars.Last());
+            }
+        }
+
+        [Fact]
+        public void CopyOfALayoutLeavesTheSourceWhole()
+        {
+            using (var layouts = new Layouts())
+            {
+                SmdrData source = ParserHelper.GetSmdrObject(Path.Combine(layouts.Folder, layouts.AddStandard()));
+                source.FieldsArr[0].Vars[3].Var = null;
+
+                var copy = new SmdrData(source);
+
+                Assert.Equal(7, source.FieldsArr[0].Vars.Count);
+                Assert.Equal(source.FieldsArr[0].Vars.Select(i => i.EnumName), copy.FieldsArr[0].Vars.Select(i => i.EnumName));
+                Assert.Equal("I", copy.FieldsArr[1].CondValue);
+                Assert.NotNull(new DelimitedItem(VarNameEnum.FarNumber) { Var = null }.Clone().Var);
             }
         }
 
@@ -92,12 +116,17 @@ namespace SmdrParserPlugin.Tests
 
                 List<SmdrCheckListItem> listed = FilesAndFoldersWork.GetConfigPathes(Layouts.STANDARD);
 
-                Assert.Equal(new[] { "StandardPbx", "other" }, listed.Select(i => i.AtsName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+                Assert.Equal(new[] { "StandardPbx", Path.Combine("more", "other") }, listed.Select(i => i.AtsName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
                 Assert.True(listed.Single(i => i.IsChecked).FileName == Layouts.STANDARD);
+                Assert.All(listed, i => Assert.True(File.Exists(FilesAndFoldersWork.GetConfigPath(i.FileName))));
 
                 Assert.True(FilesAndFoldersWork.Remove(Layouts.STANDARD));
                 Assert.False(File.Exists(Path.Combine(layouts.Folder, Layouts.STANDARD)));
                 Assert.False(FilesAndFoldersWork.Remove(Layouts.STANDARD));
+
+                // A folder setting that starts with "\" lies in the plug-in's folder.
+                Properties.Settings.Default.XmlParserConfigsFolder = @"\layouts";
+                Assert.Equal(Path.Combine(Path.GetDirectoryName(typeof(SmdrParser).Assembly.Location), "layouts"), FilesAndFoldersWork.GetFolderPath());
             }
         }
     }

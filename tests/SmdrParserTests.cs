@@ -31,13 +31,17 @@ namespace SmdrParserPlugin.Tests
                 Assert.Equal("3", part.InternalLine);
                 Assert.Equal("201", part.NearNum);
                 Assert.Equal("84951234567", part.FarNum);
+
+                // A line number that does not parse leaves out that line only.
+                Assert.Equal("0", parser.Parse(new ArrivedString(STANDARD_LINE.Replace(" 03 ", " xx "))).InternalLine);
+                Assert.Equal("3", parser.Parse(new ArrivedString(STANDARD_LINE)).InternalLine);
             }
         }
 
         [Fact]
         public void DelimitedLineReadsTheCollectionSubFields()
         {
-            var collection = new DelimitedItem(VarNameEnum.Collection, 0, ";", 0, ValTypeEnum.coll, new List<FixedPositionItem>
+            var collection = new DelimitedItem(VarNameEnum.Collection, 0, "|", 0, ValTypeEnum.coll, new List<FixedPositionItem>
             {
                 new FixedPositionItem(VarNameEnum.StartDate, 0, 10, ",", ValTypeEnum.date, _format: "dd.MM.yyyy"),
                 new FixedPositionItem(VarNameEnum.StartTime, 11, 8, ",", ValTypeEnum.date, _format: "HH:mm:ss"),
@@ -45,10 +49,10 @@ namespace SmdrParserPlugin.Tests
             var common = new FieldsGroup(new List<BaseItem>
             {
                 collection,
-                new DelimitedItem(VarNameEnum.Duration, 1, ";", 0, ValTypeEnum.date, FieldsTypeEnum.Common, _format: "S"),
-                new DelimitedItem(VarNameEnum.NearNumber, 2, ";", 0),
-                new DelimitedItem(VarNameEnum.FarNumber, 3, ";", 0),
-                new DelimitedItem(VarNameEnum.Direction, 4, ";", 0),
+                new DelimitedItem(VarNameEnum.Duration, 1, "|", 0, ValTypeEnum.date, FieldsTypeEnum.Common, _format: "S"),
+                new DelimitedItem(VarNameEnum.NearNumber, 2, "|", 0),
+                new DelimitedItem(VarNameEnum.FarNumber, 3, "|", 0),
+                new DelimitedItem(VarNameEnum.Direction, 4, "|", 0),
             }, FieldsTypeEnum.Common);
             var layout = new SmdrData("delimited", common) { ParseType = ParserTypeEnum.Delimited, GetDateFromText = true };
             layout.FieldsArr.Add(new FieldsGroup("in", FieldsTypeEnum.Income));
@@ -58,13 +62,18 @@ namespace SmdrParserPlugin.Tests
             {
                 IPbxDataParser parser = new SmdrParser(layouts.Add("delimited.xml", layout));
 
-                TalkPart part = parser.Parse(new ArrivedString("14.12.2026 10:15:30;312;201;'+7 (495) 123-45-67';out"));
+                TalkPart part = parser.Parse(new ArrivedString("14.12.2026 10:15:30|312|201|'+7 (495) 123-45-67'|out"));
 
                 Assert.Equal(CallPartTypeEnum.Outcoming, part.CallPartType);
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30), part.StartTime);
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 20, 42), part.EndTime);
                 Assert.Equal("201", part.NearNum);
                 Assert.Equal("74951234567", part.FarNum);
+
+                // Fields missing at the end are left empty, not taken from the line before.
+                part = parser.Parse(new ArrivedString("14.12.2026 10:15:30|312|201"));
+                Assert.Equal("201", part.NearNum);
+                Assert.Equal("", part.FarNum);
             }
         }
 

@@ -15,7 +15,7 @@ namespace SmdrParserPlugin
 {
     public class SmdrParser : IPbxDataParser
     {
-        private static readonly string DATE_FORMAT = "dd.MM.yyyy hh:mm:ss";
+        private static readonly string DATE_FORMAT = "dd.MM.yyyy HH:mm:ss";
 		/// <summary>
 		/// This placeholder fills sample fields that have no value.
 		/// </summary>
@@ -150,9 +150,11 @@ namespace SmdrParserPlugin
                     {
                         throw new XmlConfigException(String.Format("Parser config is null. Current config path: [{0}].", m_currentConfigPath), smdrString);
                     }
-
-                    GetDataFromSmdr();
                 }
+
+                // Every record starts from the layout's own inclusion flags and no values, so
+                // nothing read from an earlier record is carried into this one.
+                GetDataFromSmdr();
 
                 // Without dates in the text, the end date is the arrival day at midnight and the end
                 // time is the arrival time of day. The start is then derived from these.
@@ -682,11 +684,10 @@ namespace SmdrParserPlugin
                     return null;
 
                 case ValTypeEnum.str:
-                    if (String.IsNullOrEmpty(_var.Format))
+                    if (!String.IsNullOrEmpty(_var.Format))
                     {
-                        // The worked-out string is written back into _var.Value, so the
-                        // configuration item keeps it after this call.
-                        _var.Value = ParserHelper.WorkoutString(_var.Format, _smdr, _var.Value, _shift);
+                        // The worked-out string is returned; the configuration item keeps its value.
+                        return ParserHelper.WorkoutString(_var.Format, _smdr, _var.Value, _shift);
                     }
                     return Convert.ToString(_var.Value);
             }
@@ -748,17 +749,17 @@ namespace SmdrParserPlugin
             {
                 string smdrText = String.Empty;
                 // The string is split once and reused while the separator stays the same. The
-                // separator is a regular expression pattern, so characters with regex meaning must
-                // be escaped in the config.
+                // separator is taken literally, as the configurator checks it, so '|' or '.' split
+                // as themselves.
                 if (!_item.Separator.Equals(m_lastSeparator) || m_sepStringsArr == null)
                 {
-                    m_sepStringsArr = Regex.Split(_smdrSring, _item.Separator).ToList();
+                    m_sepStringsArr = Regex.Split(_smdrSring, Regex.Escape(_item.Separator)).ToList();
                     m_lastSeparator = _item.Separator;
                 }
 
-                smdrText = m_sepStringsArr[_item.Position];
                 if (_item.Position > -1 && _item.Position < m_sepStringsArr.Count)
                 {
+                    smdrText = m_sepStringsArr[_item.Position];
                     ParseValue(_item.EnumName, _item.Var, smdrText, _smdrSring);
                 }
                 if (_item.VarsArray != null)

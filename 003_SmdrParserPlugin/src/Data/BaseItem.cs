@@ -213,7 +213,7 @@ namespace SmdrParserPlugin.Data
 
                 this.TestParse();
 
-                this.NotifyPropertyChanged("FieldCallType");
+                this.NotifyPropertyChanged("FieldCallTypeXaml");
                 // FieldTypeSort starts with the type name, so it changes whenever the type
                 // changes.
                 this.NotifyPropertyChanged("FieldTypeSort");

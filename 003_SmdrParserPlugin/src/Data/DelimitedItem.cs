@@ -150,22 +150,33 @@ namespace SmdrParserPlugin.Data
         }
 
         /// <summary>
-        /// VarsArray is not copied; the clone starts with an empty list.
+        /// VarsArray is not copied; the clone starts with an empty list. Without a Var, the clone
+        /// gets a new str Var, as in ConvertItem.
         /// </summary>
         public override BaseItem Clone()
         {
-            var newItem = new DelimitedItem(
-                this.EnumName,
-                this.Position,
-                this.Separator,
-                this.Length,
-                this.Var.Type,
-                this.FieldsCallTypeModel,
-                this.ParentSmdr,
-                this.IsNeed,
-                this.Var.Format,
-                this.Var.Multiplier,
-                this.Var.Value);
+            var newItem = this.Var != null
+                              ? new DelimitedItem(
+                                    this.EnumName,
+                                    this.Position,
+                                    this.Separator,
+                                    this.Length,
+                                    this.Var.Type,
+                                    this.FieldsCallTypeModel,
+                                    this.ParentSmdr,
+                                    this.IsNeed,
+                                    this.Var.Format,
+                                    this.Var.Multiplier,
+                                    this.Var.Value)
+                              : new DelimitedItem(
+                                    this.EnumName,
+                                    this.Position,
+                                    this.Separator,
+                                    this.Length,
+                                    ValTypeEnum.str,
+                                    this.FieldsCallTypeModel,
+                                    this.ParentSmdr,
+                                    this.IsNeed);
             newItem.Var.ParentBaseItem = newItem;
 
             return newItem;

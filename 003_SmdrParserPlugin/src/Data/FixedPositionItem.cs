@@ -70,8 +70,10 @@ namespace SmdrParserPlugin.Data
         /// <returns></returns>
         public override BaseItem Clone()
         {
-            // Var is dereferenced without a check here, so cloning requires a non-null Var.
-            FixedPositionItem retVal = new FixedPositionItem(EnumName, Position, Length, Separator, Var.Type, FieldsCallTypeModel, ParentSmdr, IsNeed, Var.Format, Var.Multiplier, Var.Value);
+            // Without a Var, the clone gets a new str Var, as in ConvertItem.
+            FixedPositionItem retVal = Var != null
+                ? new FixedPositionItem(EnumName, Position, Length, Separator, Var.Type, FieldsCallTypeModel, ParentSmdr, IsNeed, Var.Format, Var.Multiplier, Var.Value)
+                : new FixedPositionItem(EnumName, Position, Length, Separator, ValTypeEnum.str, FieldsCallTypeModel, ParentSmdr, IsNeed);
             // The clone's Var is tied back to the clone itself.
             retVal.Var.ParentBaseItem = retVal;
             return retVal;

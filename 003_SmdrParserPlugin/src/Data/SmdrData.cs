@@ -244,6 +244,7 @@ namespace SmdrParserPlugin.Data
 
 				TestParse();
 				NotifyPropertyChanged("TestPackageXaml");
+				NotifyPropertyChanged("TestPackageLength");
 			}
 		}
 
@@ -482,7 +483,7 @@ namespace SmdrParserPlugin.Data
 			m_getDateFromText = _data.GetDateFromText;
 		    m_type = _data.ParseType;
 		    m_TestPackage = _data.TestPackage;
-		    m_fields = new List<FieldsGroup>(_data.FieldsArr);
+		    m_fields = _data.FieldsArr.Select(g => new FieldsGroup(g.CondValue, g.FieldsType) { Example = g.Example }).ToList();
 		    foreach (FieldsGroup group in m_fields)
 		    {
 			    group.Vars.Clear();
@@ -799,8 +800,8 @@ namespace SmdrParserPlugin.Data
 			// Items already swapped out by the position check are placeholders here and are not
 			// checked again.
 			var length = LengthValidation();
-			_notValid.AddRange(LengthValidation());
-			_notValid.RemoveAll(i => i.EnumName == VarNameEnum.Empty);
+			length.RemoveAll(i => i.EnumName == VarNameEnum.Empty);
+			_notValid.AddRange(length);
 
 			indexNotValid.AddRange(RemoveNotValid(length));
 
@@ -1077,6 +1078,7 @@ namespace SmdrParserPlugin.Data
 					return false;
 				}
 			}
+			_item.WrongCondition = ParserError.WrongPosition;
 			return false;
 		}
 

@@ -32,7 +32,7 @@ namespace SmdrParserPlugin.Data
             }
         }
 
-        [XmlAttribute]
+        [XmlIgnore]
         public string ValueXaml
         {
             get { return m_value; }

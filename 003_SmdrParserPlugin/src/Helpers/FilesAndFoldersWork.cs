@@ -41,21 +41,22 @@ namespace SmdrParserPlugin.Helpers
         /// <returns>Path to a folder</returns>
         public static string GetBrowseFolderPath(string _title="")
         {
-            FolderBrowserDialog FD = null;
-            FD = new FolderBrowserDialog();
-            FD.SelectedPath = GetFolderPath();
-
-            if (!string.IsNullOrEmpty(_title))
-                FD.Description = _title;
-
-            var dlgResult = FD.ShowDialog();
-            // Returns null when the dialog is cancelled or closed without a result.
-            if ((dlgResult == System.Windows.Forms.DialogResult.Cancel) || (dlgResult == System.Windows.Forms.DialogResult.None))
+            using (FolderBrowserDialog FD = new FolderBrowserDialog())
             {
-                return null;
-            }
+                FD.SelectedPath = GetFolderPath();
 
-            return FD.SelectedPath;
+                if (!string.IsNullOrEmpty(_title))
+                    FD.Description = _title;
+
+                var dlgResult = FD.ShowDialog();
+                // Returns null when the dialog is cancelled or closed without a result.
+                if ((dlgResult == System.Windows.Forms.DialogResult.Cancel) || (dlgResult == System.Windows.Forms.DialogResult.None))
+                {
+                    return null;
+                }
+
+                return FD.SelectedPath;
+            }
         }
 
         /// <summary>
@@ -94,14 +95,14 @@ namespace SmdrParserPlugin.Helpers
             // The argument is always replaced by the saved setting.
             _extPath = Properties.Settings.Default.XmlParserConfigsFolder;
 
-            // A setting starting with ".." is resolved against the assembly's folder. With the
-            // assembly in C:\App\bin, "..\Configs" gives C:\App\Configs. Other values only have
-            // environment variables expanded.
+            // A setting starting with ".." or "\" is resolved against the assembly's folder. With the
+            // assembly in C:\App\bin, "..\Configs" gives C:\App\Configs and "\Configs" gives
+            // C:\App\bin\Configs. Other values only have environment variables expanded.
             if (!string.IsNullOrEmpty(_extPath) 
                 && (_extPath.StartsWith(@"\") || _extPath.StartsWith("..")))
             {
                 return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
-                    , _extPath));
+                    , _extPath.TrimStart('\\')));
             }
             return Environment.ExpandEnvironmentVariables(_extPath);
         }
@@ -122,8 +123,9 @@ namespace SmdrParserPlugin.Helpers
         }
 
         /// <summary>
-        /// Lists bare file names and checks the one equal to _choosenPath, compared
-        /// case-sensitively. Returns null on any error.
+        /// Lists file names relative to the configs folder, so a file in a subfolder keeps its
+        /// subfolder and GetConfigPath finds it again. Checks the one equal to _choosenPath,
+        /// compared case-sensitively. Returns null on any error.
         /// </summary>
         public static List<SmdrCheckListItem> GetConfigPathes(string _choosenPath)
         {
@@ -135,7 +137,7 @@ namespace SmdrParserPlugin.Helpers
                 if (configPathes != null)
                     foreach (var path in configPathes)
                     {
-                        string confName = Path.GetFileName(path).Trim();
+                        string confName = path.Substring(Environment.ExpandEnvironmentVariables(GetFolderPath()).Length).TrimStart('\\', '/').Trim();
                         if (confName.Equals(_choosenPath))
                             fileNames.Add(new SmdrCheckListItem(confName, true));
                         else fileNames.Add(new SmdrCheckListItem(confName, false));

@@ -113,7 +113,8 @@ namespace SmdrParserPlugin.Helpers
                 {
                     _dt = Convert.ToDateTime(_date).Date;
                 }
-                else if (_source.Length == _format.Length || _format.Count(c => c == IntegerSecondsTag) == _format.Length)
+                else if (_source.Length == _format.Length || _format.Count(c => c == IntegerSecondsTag) == _format.Length
+                    || _format.Count(c => c == UnixTimeFormatChar) == _format.Length)
                 {
                     TryParseFormated(_source,_format, out _dt);
                 }
@@ -138,9 +139,10 @@ namespace SmdrParserPlugin.Helpers
             return _dt;
         }
         /// <summary>
-        /// Conditions are separated by `; "`, and each one is `"regex"-from,to`. The first
-        /// condition whose regex matches the value decides the result. Any exception, including an
-        /// out-of-range cut, returns the value unchanged.
+        /// Conditions are separated by `; "`, and each one is `"regex"-from,to`: the record from
+        /// index from up to index to, both moved by the shift. The first condition whose regex
+        /// matches the value decides the result. Any exception, including an out-of-range cut,
+        /// returns the value unchanged.
         /// </summary>
         public static String WorkoutString(String _conditionString, String _smdrString, String _value, int shift)
         {
@@ -169,7 +171,7 @@ namespace SmdrParserPlugin.Helpers
                                     }
                                     else
                                     {
-                                        return _smdrString.Substring(_fromPosition, _toPosition);
+                                        return _smdrString.Substring(_fromPosition + shift, _toPosition - _fromPosition);
                                     }
                                 }
                             }
@@ -390,8 +392,9 @@ namespace SmdrParserPlugin.Helpers
 
             var _valueTmp = _value.Replace("'", "");
             var _formatTmp = _format.Replace("'", "");
-            // Blanks become zeros, so space-padded fields such as " 9:05" parse as "09:05".
-            _valueTmp = _valueTmp.Replace(" ", "0");
+            // Blanks become zeros, so space-padded fields such as " 9:05" parse as "09:05". A blank
+            // that stands against a blank of the format stays.
+            _valueTmp = new String(_valueTmp.Select((c, i) => c == ' ' && (i >= _formatTmp.Length || _formatTmp[i] != ' ') ? '0' : c).ToArray());
             return DateTime.TryParseExact(_valueTmp, _formatTmp, CultureInfo.InvariantCulture, DateTimeStyles.None, out _time);
         }
 
