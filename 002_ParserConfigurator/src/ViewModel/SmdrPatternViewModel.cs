@@ -995,9 +995,9 @@ namespace ParserConfigurator.ViewModel
             return _item == 1;
         }
         /// <summary>
-        /// Sets Order to one more than the last suffix found, in list order, among entries named
-        /// Name or Name[n]. An exact Name counts as 0. Example: entries "X" and "X[1]" give 0 and
-        /// 1, so Order is 2. With no match, Order is 0.
+        /// Sets Order to one more than the largest suffix among entries named Name or Name[n]. An
+        /// exact Name counts as 0. Example: entries "X" and "X[1]" give 0 and 1, so Order is 2.
+        /// With no match, Order is 0.
         /// </summary>
         private void GetCurrentOrder(string Name)
         {
@@ -1009,7 +1009,7 @@ namespace ParserConfigurator.ViewModel
                 {
                     _ordersList.Add(0);
                 }
-                else if (Regex.IsMatch(_s.AtsName, Name + @"\[[0-9]+\]"))
+                else if (Regex.IsMatch(_s.AtsName, "^" + Regex.Escape(Name) + @"\[[0-9]+\]$"))
                 {
                     Match _matches = Regex.Match(_s.AtsName, @"\[[0-9]+\]");
                     // Takes the digits between the brackets. For "X[12]" the match starts at index
@@ -1019,7 +1019,7 @@ namespace ParserConfigurator.ViewModel
             }
             if (_ordersList.Count != 0)
             {
-                Order = _ordersList.Last() + 1;
+                Order = _ordersList.Max() + 1;
             }
             else
             {
@@ -1417,7 +1417,7 @@ namespace ParserConfigurator.ViewModel
                             _item.EnumName = VarNameEnum.Direction;
                             _item.ParentSmdr = Smdr;
                             _item.Var.Value = _fg.CondValue;
-                            _item.Separator = ",";
+                            _item.Separator = m_separator;
                             if (_fg.FieldsType != FieldsTypeEnum.Common)
                             {
                                 _item.Position = Smdr.FieldsArr.First((a) => a.FieldsType == FieldsTypeEnum.Common).Vars.First((i) => i.EnumName == VarNameEnum.Direction).Position;

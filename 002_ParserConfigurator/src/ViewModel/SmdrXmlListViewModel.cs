@@ -574,7 +574,8 @@ namespace ParserConfigurator.ViewModel
 				Log.Debug("ChangeSmdrXml(): SmdrXml {0} successfully changed.", SelectedItem.FileName);
 				LoadXmlList(true);
 
-				if (m_selectedItem == null)
+				// The selection is found again by name unless the reload selected a new file.
+				if (m_selectedItem == null || !SmdrList.Contains(m_selectedItem))
 				{
 					SelectedItem = SmdrList.First(i => i.AtsName == m_itemToSelect);
 				}

@@ -63,7 +63,8 @@ namespace ParserConfigurator.Windows
 
         private void txtPackage_LostFocus_1(object sender, RoutedEventArgs e)
         {
-            if (new TextRange(txtPackage.Document.ContentStart, txtPackage.Document.ContentEnd).Text == string.Empty)
+            // The range's text ends with the paragraph break, which an empty box also has.
+            if (new TextRange(txtPackage.Document.ContentStart, txtPackage.Document.ContentEnd).Text.TrimEnd('\n', '\r') == string.Empty)
             {
                 Watermark.SetValue(Panel.ZIndexProperty, 1);
             }
@@ -138,15 +139,14 @@ namespace ParserConfigurator.Windows
         {
             int caretOffset = new TextRange(txtPackage.Document.ContentStart, txtPackage.CaretPosition).Text.Length;
             string textBeforeCaret = caretOffset <= _vm.Smdr.TestPackage.Length
-                ? _vm.Smdr.TestPackage.Substring(0, new TextRange(txtPackage.Document.ContentStart, txtPackage.Selection.End).Text.Length)
+                ? _vm.Smdr.TestPackage.Substring(0, caretOffset)
                 : _vm.Smdr.TestPackage;
-            // CommonSeparator is used as a regular expression pattern, so characters such as '|'
-            // or '.' act as regex syntax. The field number is the count of separators before the
-            // caret plus 1: in "a;b;c" with the caret after the second ';' it is 3. With no
-            // separator the whole record is field 1.
+            // CommonSeparator is matched literally, as the parser splits on it. The field number is
+            // the count of separators before the caret plus 1: in "a;b;c" with the caret after the
+            // second ';' it is 3. With no separator the whole record is field 1.
             if (!string.IsNullOrWhiteSpace(_vm.CommonSeparator))
             {
-                MatchCollection separators = Regex.Matches(textBeforeCaret, _vm.CommonSeparator);
+                MatchCollection separators = Regex.Matches(textBeforeCaret, Regex.Escape(_vm.CommonSeparator));
                 CursorPosition.Text = string.Format("{0} {1}", Properties.Resources.Position, separators.Count + 1);
                 CursorPosition.Visibility = Visibility.Visible;
             }
@@ -159,6 +159,10 @@ namespace ParserConfigurator.Windows
             {
                 SelectionLength.Text = string.Format("{0} {1}", Properties.Resources.SelectionLength, txtPackage.Selection.Text.Length);
                 SelectionLength.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                SelectionLength.Text = string.Empty;
             }
         }
 
@@ -258,7 +262,7 @@ namespace ParserConfigurator.Windows
                     // position to the end.
                     int length = item.WrongCondition != ParserError.WrongLength
                         ? item.Length
-                        : new TextRange(txtPackage.Document.ContentStart.GetPositionAtOffset(item.Position), txtPackage.Document.ContentEnd).Text.Length;
+                        : new TextRange(txtPackage.Document.ContentStart.GetPositionAtOffset(item.Position + 2), txtPackage.Document.ContentEnd).Text.Length;
                     HighLightSubstring(item.Position + 2, length, item.WrongCondition == ParserError.Empty ? Brushes.LightGreen : Brushes.Red);
                     vm.HighLightedItem = item;
                 }
@@ -274,9 +278,9 @@ namespace ParserConfigurator.Windows
                         return;
                     }
                     string[] parts = new TextRange(txtPackage.Document.ContentStart, txtPackage.Document.ContentEnd).Text.Split(new[] { vm.CommonSeparator }, StringSplitOptions.None);
-                    // The +1 steps over one separator character. In "ab;cd;ef", Position 2 gives
-                    // "ab;cd".Length + 1 = 6, the start of "ef".
-                    int startIndex = item.Position != 0 ? string.Join(vm.CommonSeparator, parts.Take(item.Position).ToArray()).Length + 1 : 0;
+                    // The separator's length steps over the separator. In "ab;cd;ef", Position 2
+                    // gives "ab;cd".Length + 1 = 6, the start of "ef".
+                    int startIndex = item.Position != 0 ? string.Join(vm.CommonSeparator, parts.Take(item.Position).ToArray()).Length + vm.CommonSeparator.Length : 0;
                     // When Position is past the last part, nothing is highlighted.
                     if (item.Position > parts.Length - 1)
                     {
