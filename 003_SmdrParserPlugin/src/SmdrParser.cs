@@ -19,7 +19,7 @@ namespace SmdrParserPlugin
 		/// <summary>
 		/// This placeholder fills sample fields that have no value.
 		/// </summary>
-		private static char undf = 'x';
+		private static char UNDEFINED_CHAR = 'x';
 
         private string m_currentConfigPath = String.Empty;
 
@@ -75,12 +75,12 @@ namespace SmdrParserPlugin
             GetDataFromSmdr();
         }
 
-        public TalkPart[] Parse(QueueEx<ArrivedString> _smdrSrings)
+        public TalkPart[] Parse(QueueEx<ArrivedString> _smdrStrings)
         {
             List<TalkPart> talkParts = new List<TalkPart>();
 
             // Перебираем все элементы коллекции
-            while (_smdrSrings.Count > 0)
+            while (_smdrStrings.Count > 0)
             {
                 // Only InvalidSmdrFormatException and its subtypes are caught. Any other exception
                 // leaves the loop, and the parts already parsed are lost.
@@ -88,13 +88,13 @@ namespace SmdrParserPlugin
                 {
                     // Проверяем текущую строку СМДР
                     // Если всё нормально - помещаем её структуру в массив
-                    talkParts.Add(Parse(_smdrSrings.Dequeue()));
+                    talkParts.Add(Parse(_smdrStrings.Dequeue()));
                 }
                 catch (InvalidSmdrFormatException)
                 {
                     // Если встретилась ошибка, если наша строка последняя, и массив пустой - выкидываем исключение наверх
                     // Иначе - просто пропускаем её, переходя к следующей в очереди строке
-                    if (_smdrSrings.Count == 0 && talkParts.Count == 0)
+                    if (_smdrStrings.Count == 0 && talkParts.Count == 0)
                     {
                         throw;
                     }
@@ -106,8 +106,8 @@ namespace SmdrParserPlugin
 
         public TalkPart Parse(ArrivedString _smdrArrivedString)
         {
-            int iln = 0;
-            int id = 0;
+            int shift = 0;
+            int internalLine = 0;
 
             string smdrString = _smdrArrivedString.SmdrString;
             string farNumber = String.Empty;
@@ -118,7 +118,7 @@ namespace SmdrParserPlugin
             TimeSpan talkTime = TimeSpan.Zero;
             DateTime start = default(DateTime);
             DateTime finish = default(DateTime);
-            DateTime soruceDate = _smdrArrivedString.ArrivedTime;
+            DateTime arrivedTime = _smdrArrivedString.ArrivedTime;
             DateTime timeFromSmdr = default(DateTime);
             TimeSpan startTime = default(TimeSpan);
 
@@ -158,8 +158,8 @@ namespace SmdrParserPlugin
 
                 // Without dates in the text, the end date is the arrival day at midnight and the end
                 // time is the arrival time of day. The start is then derived from these.
-                DateTime realFinishDate = m_parseConfig.GetDateFromText ? default(DateTime) : soruceDate.Subtract(soruceDate.TimeOfDay);
-                TimeSpan realFinishTime = m_parseConfig.GetDateFromText ? default(TimeSpan) : soruceDate.TimeOfDay;
+                DateTime realFinishDate = m_parseConfig.GetDateFromText ? default(DateTime) : arrivedTime.Subtract(arrivedTime.TimeOfDay);
+                TimeSpan realFinishTime = m_parseConfig.GetDateFromText ? default(TimeSpan) : arrivedTime.TimeOfDay;
 
                 // Проверка на то, что длина строки соответствует данным в конфиге
                 if (m_parseConfig.PackageLength != null)
@@ -186,7 +186,7 @@ namespace SmdrParserPlugin
                 if (m_shiftItem != null)
                 {
                     // The shift read from the record is added to every fixed position below.
-                    iln = CheckShiftValue(smdrString);
+                    shift = CheckShiftValue(smdrString);
                 }
 
                 // This clears the cached split so delimited fields are split again from this
@@ -194,7 +194,7 @@ namespace SmdrParserPlugin
                 m_sepStringsArr = null;
 
                 // Парсим общие данные, такие как время, и длительность
-                ParseCollection(smdrString, m_commonFields.Vars, m_parseConfig.ParseType, iln);
+                ParseCollection(smdrString, m_commonFields.Vars, m_parseConfig.ParseType, shift);
 
                 // Заходим только, если список не пуст, и если есть направление, без него вывод на экран не возможен
                 if (m_varList != null)
@@ -225,7 +225,7 @@ namespace SmdrParserPlugin
                                 if (fieldGroup.Vars.Count > 0)
                                 {
                                     // Устанавливаем поля направлений
-                                    ParseCollection(smdrString, fieldGroup.Vars, m_parseConfig.ParseType, iln);
+                                    ParseCollection(smdrString, fieldGroup.Vars, m_parseConfig.ParseType, shift);
                                 }
 
                                 // Устанавливаем тип звонка
@@ -259,7 +259,7 @@ namespace SmdrParserPlugin
                 }
                 // Параметры таймингов
                 // Присваивает переменным результат, определённым внутри цикла выше
-                bool isDurationDefined = true;
+                bool isDurationMissing = true;
                 foreach (KeyValuePair<VarNameEnum, VarItem> item in m_varList)
                 {
                     if (!item.Value.IsIncluded)
@@ -323,7 +323,7 @@ namespace SmdrParserPlugin
                                     talkTime = duration = currDuration.TimeOfDay;
 
                                     // Длительность определена из строки, пересчитывать её не нужно
-                                    isDurationDefined = false;
+                                    isDurationMissing = false;
                                 }
                             }
                             break;
@@ -351,7 +351,7 @@ namespace SmdrParserPlugin
                         case VarNameEnum.IternalLine:
                             {
                                 // If parsing fails, the line id stays 0.
-                                Int32.TryParse(Convert.ToString(item.Value.Value), out id);
+                                Int32.TryParse(Convert.ToString(item.Value.Value), out internalLine);
                             }
                             break;
 
@@ -430,18 +430,17 @@ namespace SmdrParserPlugin
                 finish = realFinishDate.Date.Add(realFinishTime);
 
                 // Если длительность не была определена из строки, то вычисляем её как конец минус начало звонка
-                if (isDurationDefined)
+                if (isDurationMissing)
                 {
                     // Duration here is the distance from start to end, wrapped once over midnight.
                     // For example, a start of 23:50 and an end of 00:05 give 00:05 + 00:10 =
                     // 00:15.
-                    var td = startTime > realFinishTime
+                    talkTime = duration = startTime > realFinishTime
                                         ? realFinishTime + (oneDaySpan - startTime)
                                         : realFinishTime - startTime;
-                    talkTime = duration = td;
                 }
 
-                result = new TalkPart(start, finish, duration, talkTime, callPartType, id, nearNumber.Trim(), farNumber, smdrString);
+                result = new TalkPart(start, finish, duration, talkTime, callPartType, internalLine, nearNumber.Trim(), farNumber, smdrString);
 
                 return result;
             }
@@ -459,16 +458,16 @@ namespace SmdrParserPlugin
         }
         public string GetExamplesPath(FieldsTypeEnum _callType)
         {
-            FieldsGroup smdrData = null;
+            FieldsGroup group = null;
 			if (ParseConfig != null)
 			{
 				// This takes the first group of the given type. Null is returned when there is no
 				// such group or its example is blank.
-				smdrData = ParseConfig.FieldsArr.Where(x => x.FieldsType == _callType).FirstOrDefault();
+				group = ParseConfig.FieldsArr.Where(x => x.FieldsType == _callType).FirstOrDefault();
 
-				if (smdrData != null && !String.IsNullOrWhiteSpace(smdrData.Example))
+				if (group != null && !String.IsNullOrWhiteSpace(group.Example))
 				{
-					return smdrData.Example;
+					return group.Example;
 				}
 			}
 
@@ -620,19 +619,19 @@ namespace SmdrParserPlugin
             return result.ToString();
         }
 
-		private static string ParseFixedItem(Var _var, int _lenght, string _smdr, int _shift = 0)
+		private static string ParseFixedItem(Var _var, int _length, string _smdr, int _shift = 0)
 		{
 			if (String.IsNullOrEmpty(_var.Value))
 			{
 				// A field with no sample value is filled with the placeholder character, for
 				// example "xxxx" for length 4. Longer values are cut to the length, while shorter
 				// ones are returned unpadded.
-				return String.Concat(Enumerable.Repeat(undf, _lenght));
+				return String.Concat(Enumerable.Repeat(UNDEFINED_CHAR, _length));
 			}
 			string parsedVar = ParseVar(_var, _smdr, _shift);
-			if (parsedVar != null && parsedVar.Length > _lenght)
+			if (parsedVar != null && parsedVar.Length > _length)
 			{
-				parsedVar = parsedVar.Substring(0, _lenght);
+				parsedVar = parsedVar.Substring(0, _length);
 			}
 			return parsedVar;
 		}
@@ -700,19 +699,19 @@ namespace SmdrParserPlugin
         /// <returns>
         /// Всегда false
         /// </returns>
-        private bool ParseCollection(string _smdrSring, IEnumerable<BaseItem> _vars, ParserTypeEnum _parseType, int _shift = 0)
+        private bool ParseCollection(string _smdrString, IEnumerable<BaseItem> _vars, ParserTypeEnum _parseType, int _shift = 0)
         {
             foreach (var item in _vars)
             {
                 switch (_parseType)
                 {
                     case ParserTypeEnum.Delimited:
-                        ParseDelimitedItems(_smdrSring, item as DelimitedItem);
+                        ParseDelimitedItems(_smdrString, item as DelimitedItem);
                         break;
 
                     case ParserTypeEnum.FixedPosition:
 
-                        ParseFixedPositionItems(_smdrSring, item as FixedPositionItem, _shift);
+                        ParseFixedPositionItems(_smdrString, item as FixedPositionItem, _shift);
                         break;
                 }
             }
@@ -722,7 +721,7 @@ namespace SmdrParserPlugin
         /// <summary>
         /// Основной метод парсера, используется для парсинга параметров с фиксированной длиной
         /// </summary>
-        public void ParseFixedPositionItems(string _smdrSring, FixedPositionItem _item, int _shift = 0)
+        public void ParseFixedPositionItems(string _smdrString, FixedPositionItem _item, int _shift = 0)
         {
             if (_item != null)
             {
@@ -731,11 +730,11 @@ namespace SmdrParserPlugin
                     // If the field runs past the end of the string, the rest of the string is
                     // taken minus its last character. For example, with length 20, position 15,
                     // field length 10 and shift 0, Substring(15, 4) reads characters 15 to 18.
-                    int overPosition = (_item.Position + _shift + _item.Length) - _smdrSring.Length;
+                    int overPosition = (_item.Position + _shift + _item.Length) - _smdrString.Length;
                     string smdrText = (overPosition > 0)
-                        ? _smdrSring.Substring(_item.Position + _shift, _smdrSring.Length - _item.Position - _shift - 1)
-                        : _smdrSring.Substring(_item.Position + _shift, _item.Length);
-                    ParseValue(_item.EnumName, _item.Var, smdrText, _smdrSring, _shift);
+                        ? _smdrString.Substring(_item.Position + _shift, _smdrString.Length - _item.Position - _shift - 1)
+                        : _smdrString.Substring(_item.Position + _shift, _item.Length);
+                    ParseValue(_item.EnumName, _item.Var, smdrText, _smdrString, _shift);
                 }
             }
         }
@@ -743,7 +742,7 @@ namespace SmdrParserPlugin
         /// <summary>
         /// Для парсинга значений с делиметром
         /// </summary>
-        public void ParseDelimitedItems(string _smdrSring, DelimitedItem _item)
+        public void ParseDelimitedItems(string _smdrString, DelimitedItem _item)
         {
             if (_item != null)
             {
@@ -753,20 +752,20 @@ namespace SmdrParserPlugin
                 // as themselves.
                 if (!_item.Separator.Equals(m_lastSeparator) || m_sepStringsArr == null)
                 {
-                    m_sepStringsArr = Regex.Split(_smdrSring, Regex.Escape(_item.Separator)).ToList();
+                    m_sepStringsArr = Regex.Split(_smdrString, Regex.Escape(_item.Separator)).ToList();
                     m_lastSeparator = _item.Separator;
                 }
 
                 if (_item.Position > -1 && _item.Position < m_sepStringsArr.Count)
                 {
                     smdrText = m_sepStringsArr[_item.Position];
-                    ParseValue(_item.EnumName, _item.Var, smdrText, _smdrSring);
+                    ParseValue(_item.EnumName, _item.Var, smdrText, _smdrString);
                 }
                 if (_item.VarsArray != null)
                 {
                     // Sub-fields of a collection item are read as fixed positions counted from the
                     // start of the whole record, not from the delimited piece, and with no shift.
-                    ParseCollection(_smdrSring, _item.VarsArray.ToArray(), ParserTypeEnum.FixedPosition);
+                    ParseCollection(_smdrString, _item.VarsArray.ToArray(), ParserTypeEnum.FixedPosition);
                 }
             }
         }
