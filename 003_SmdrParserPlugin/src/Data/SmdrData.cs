@@ -47,7 +47,7 @@ namespace SmdrParserPlugin.Data
 
 	    private bool m_isLoaded;
 	    private SmdrParser m_parser;
-	    private Visibility m_watermarkVisbility;
+	    private Visibility m_watermarkVisibility;
 
 		#region Fields m_fields, m_additionalFields
 
@@ -331,10 +331,10 @@ namespace SmdrParserPlugin.Data
 		[XmlIgnore]
 		public Visibility WatermarkVisibility
 		{
-			get { return m_watermarkVisbility; }
+			get { return m_watermarkVisibility; }
 			set
 			{
-				m_watermarkVisbility = value;
+				m_watermarkVisibility = value;
 				NotifyPropertyChanged("WatermarkVisibility");
 			}
 		}
@@ -491,16 +491,14 @@ namespace SmdrParserPlugin.Data
 			    {
 				    foreach (FixedPositionItem item in _data.FieldsArr.First(a => a.FieldsType == group.FieldsType).Vars)
 				    {
-					    FixedPositionItem item1 = (FixedPositionItem)item.Clone();
-						group.Vars.Add(item1);
+						group.Vars.Add(item.Clone());
 				    }
 			    }
 			    else
 			    {
 					foreach (DelimitedItem item in _data.FieldsArr.First(a => a.FieldsType == group.FieldsType).Vars)
 				    {
-					    DelimitedItem item1 = (DelimitedItem)item.Clone();
-						group.Vars.Add(item1);
+						group.Vars.Add(item.Clone());
 				    }
 			    }
 		    }
@@ -638,8 +636,8 @@ namespace SmdrParserPlugin.Data
 
 				#region Validation
 
-				List<BaseItem> tempValidList = new List<BaseItem>();
-				var tempIndexList = PreParseValidation(parseTestPackage, out tempValidList);
+				List<BaseItem> notValidList = new List<BaseItem>();
+				var notValidIndexes = PreParseValidation(parseTestPackage, out notValidList);
 
 				#endregion Validation section
 
@@ -695,7 +693,7 @@ namespace SmdrParserPlugin.Data
 								continue;
 							}
 						}
-						if (!tempValidList.Exists(i => i.EnumName == item.EnumName && i.FieldCallTypeXaml == item.FieldCallTypeXaml))
+						if (!notValidList.Exists(i => i.EnumName == item.EnumName && i.FieldCallTypeXaml == item.FieldCallTypeXaml))
 						{
 							// Only common fields and fields of the parsed direction get a value;
 							// fields of the other direction stay empty.
@@ -705,7 +703,7 @@ namespace SmdrParserPlugin.Data
 							}
 						}
 					}
-					foreach (var item in tempValidList)
+					foreach (var item in notValidList)
 					{
 						if (!GetDateFromText)
 						{
@@ -752,7 +750,7 @@ namespace SmdrParserPlugin.Data
 							item.WrongCondition = ParserError.Empty;
 						}
 					}
-					ReturnNotValid(tempValidList, tempIndexList);
+					ReturnNotValid(notValidList, notValidIndexes);
 
 					return SetDirection(m_parseResult.CallPartType);
 				}
@@ -760,7 +758,7 @@ namespace SmdrParserPlugin.Data
 				{
 					// On a failed parse the swapped-out items still go back, and all error marks
 					// are dropped.
-					ReturnNotValid(tempValidList, tempIndexList);
+					ReturnNotValid(notValidList, notValidIndexes);
 					ClearWrongConditions();
 					return false;
 				}
@@ -832,7 +830,7 @@ namespace SmdrParserPlugin.Data
 			// UnknownError and swaps it out like the other checks. Fields still in place start
 			// with their error cleared.
 			SmdrParser parser = new SmdrParser(this);
-			List<BaseItem> lst = new List<BaseItem>();
+			List<BaseItem> parseFailed = new List<BaseItem>();
 			foreach (var item in FieldsArr.SelectMany(a => a.Vars).Where(v => v.EnumName != VarNameEnum.Empty))
 			{
 				item.WrongCondition = ParserError.Empty;
@@ -850,11 +848,11 @@ namespace SmdrParserPlugin.Data
 				catch
 				{
 					item.WrongCondition = ParserError.UnknownError;
-					lst.Add(item);
+					parseFailed.Add(item);
 				}
 			}
-			indexNotValid.AddRange(RemoveNotValid(lst));
-			_notValid.AddRange(lst);
+			indexNotValid.AddRange(RemoveNotValid(parseFailed));
+			_notValid.AddRange(parseFailed);
 
 			return indexNotValid;
 		} 
@@ -1018,13 +1016,13 @@ namespace SmdrParserPlugin.Data
 		/// </summary>
 		private bool LengthValidation(FixedPositionItem _item)
 		{
-			int fieldValue = TestPackage.Length;
-			if ((_item.Position + 1) > fieldValue)
+			int packageLength = TestPackage.Length;
+			if ((_item.Position + 1) > packageLength)
 			{
 				_item.WrongCondition = ParserError.WrongPosition;
 				return false;
 			}
-			else if ((_item.Position + _item.Length) > fieldValue)
+			else if ((_item.Position + _item.Length) > packageLength)
 			{
 				_item.WrongCondition = ParserError.WrongLength;
 				return false;
@@ -1047,12 +1045,12 @@ namespace SmdrParserPlugin.Data
 				return true;
 			}
 
-			char[] charArray = _item.Separator.ToCharArray();
-			char[] charMass = TestPackage.ToCharArray();
-			Array.Reverse(charArray);
-			Array.Reverse(charMass);
-			var testString = new string(charMass);
-			var separatorString = new string(charArray);
+			char[] separatorChars = _item.Separator.ToCharArray();
+			char[] packageChars = TestPackage.ToCharArray();
+			Array.Reverse(separatorChars);
+			Array.Reverse(packageChars);
+			var testString = new string(packageChars);
+			var separatorString = new string(separatorChars);
 			var result = Regex.Match(testString, Regex.Escape(separatorString));
 			if (result.Success && result.Index == 0)
 			{
@@ -1175,8 +1173,8 @@ namespace SmdrParserPlugin.Data
 				{
 					for (int i = 0; i <= value.Length - format.Length; i++)
 					{
-						var help = value.Substring(i, format.Length);
-						if (help.TryParseFormated(format, out result))
+						var window = value.Substring(i, format.Length);
+						if (window.TryParseFormated(format, out result))
 						{
 							return true;
 						}
@@ -1240,17 +1238,17 @@ namespace SmdrParserPlugin.Data
 		/// </summary>
 		private bool SetDirection(CallPartTypeEnum _parserDirection)
 		{
-			FieldsTypeEnum parseResult = ParserDirectionConverter(_parserDirection);
-			if (parseResult == FieldsTypeEnum.Info)
+			FieldsTypeEnum direction = ParserDirectionConverter(_parserDirection);
+			if (direction == FieldsTypeEnum.Info)
 			{
 				return false;
 			}
 
-			FieldsGroup parseResultDirectionFieldsGroup = FieldsArr.First(i => i.FieldsType == parseResult);
-			BaseItem directionfieldOfIntrest = parseResultDirectionFieldsGroup.Vars.First(i => i.EnumName == VarNameEnum.Direction);
-			if (!directionfieldOfIntrest.IsError)
+			FieldsGroup directionFieldsGroup = FieldsArr.First(i => i.FieldsType == direction);
+			BaseItem directionItem = directionFieldsGroup.Vars.First(i => i.EnumName == VarNameEnum.Direction);
+			if (!directionItem.IsError)
 			{
-				directionfieldOfIntrest.Result = DirectionConvert(parseResult);
+				directionItem.Result = DirectionConvert(direction);
 				return true;
 			}
 			
@@ -1280,8 +1278,7 @@ namespace SmdrParserPlugin.Data
 		{
 			if (value is VarNameEnum)
 			{
-				VarNameEnum value1 = (VarNameEnum)value;
-				switch (value1)
+				switch ((VarNameEnum)value)
 				{
 					case (VarNameEnum.Direction):
 						{
@@ -1368,73 +1365,73 @@ namespace SmdrParserPlugin.Data
 		{
 			if (value is string)
 			{
-				string value1 = (string) value;
-				if (value1.Equals(ResourcesEnum.Direction.Replace(":", "")))
+				string label = (string) value;
+				if (label.Equals(ResourcesEnum.Direction.Replace(":", "")))
 				{
 					return VarNameEnum.Direction;
 				}
 
-				if (value1.Equals(ResourcesEnum.Duration.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.Duration.Replace(":", "")))
 				{
 					return VarNameEnum.Duration;
 				}
 
-				if (value1.Equals(ResourcesEnum.EndDate.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.EndDate.Replace(":", "")))
 				{
 					return VarNameEnum.EndDate;
 				}
 
-				if (value1.Equals(ResourcesEnum.StartDate.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.StartDate.Replace(":", "")))
 				{
 					return VarNameEnum.StartDate;
 				}
 
-				if (value1.Equals(ResourcesEnum.EndTime.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.EndTime.Replace(":", "")))
 				{
 					return VarNameEnum.EndTime;
 				}
 
-				if (value1.Equals(ResourcesEnum.StartTime.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.StartTime.Replace(":", "")))
 				{
 					return VarNameEnum.StartTime;
 				}
 
-				if (value1.Equals(ResourcesEnum.IternalLine.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.IternalLine.Replace(":", "")))
 				{
 					return VarNameEnum.IternalLine;
 				}
 
-				if (value1.Equals(ResourcesEnum.FarNumber.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.FarNumber.Replace(":", "")))
 				{
 					return VarNameEnum.FarNumber;
 				}
 
-				if (value1.Equals(ResourcesEnum.NearNumber.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.NearNumber.Replace(":", "")))
 				{
 					return VarNameEnum.NearNumber;
 				}
 
-				if (value1.Equals(ResourcesEnum.Collection.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.Collection.Replace(":", "")))
 				{
 					return VarNameEnum.Collection;
 				}
 
-				if (value1.Equals(ResourcesEnum.TotalDuration.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.TotalDuration.Replace(":", "")))
 				{
 					return VarNameEnum.TotalDuration;
 				}
 
-				if (value1.Equals(ResourcesEnum.Transfer.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.Transfer.Replace(":", "")))
 				{
 					return VarNameEnum.Transfer;
 				}
 
-				if (value1.Equals(ResourcesEnum.PositionShift.Replace(":", "")))
+				if (label.Equals(ResourcesEnum.PositionShift.Replace(":", "")))
 				{
 					return VarNameEnum.PositionShift;
 				}
 
-				if (value1.Equals(ResourcesEnum.Choose))
+				if (label.Equals(ResourcesEnum.Choose))
 				{
 					return VarNameEnum.Empty;
 				}
