@@ -200,11 +200,9 @@ namespace SmdrParserPlugin.Data
                 // MoveItem runs while m_fieldCallType still holds the old type. The new type is
                 // stored only afterwards. With no parent, the value is never stored; only the test
                 // parse and notifications run.
-                var last = this.m_fieldCallType;
-                var current = value;
-                if ((this.m_parentSmdr != null) && (current != last))
+                if ((this.m_parentSmdr != null) && (value != this.m_fieldCallType))
                 {
-                    ParentSmdr.MoveItem(this, current);
+                    ParentSmdr.MoveItem(this, value);
 
                     this.m_fieldCallType = value;
 
@@ -264,7 +262,7 @@ namespace SmdrParserPlugin.Data
         }
 
         [XmlIgnore]
-        public List<FieldsTypeEnum> PermittedDerictionList
+        public List<FieldsTypeEnum> PermittedDirectionList
         {
             get
             {
@@ -274,10 +272,7 @@ namespace SmdrParserPlugin.Data
                 }
 
                 // With no parent, every direction is allowed.
-                var list =
-                    new List<FieldsTypeEnum>(((FieldsTypeEnum[])Enum.GetValues(typeof(FieldsTypeEnum))).Cast<FieldsTypeEnum>());
-
-                return list;
+                return new List<FieldsTypeEnum>((FieldsTypeEnum[])Enum.GetValues(typeof(FieldsTypeEnum)));
             }
         }
 
@@ -383,8 +378,7 @@ namespace SmdrParserPlugin.Data
                     return retList;
                 }
 
-                var list = new List<VarNameEnum>(((VarNameEnum[])Enum.GetValues(typeof(VarNameEnum))).Cast<VarNameEnum>());
-                return list;
+                return new List<VarNameEnum>((VarNameEnum[])Enum.GetValues(typeof(VarNameEnum)));
             }
         }
 
@@ -481,7 +475,7 @@ namespace SmdrParserPlugin.Data
                         var =>
                         {
                             return var.EnumName == VarNameEnum.Direction;
-                        }).Length = Convert.ToInt32(itemList.Max());
+                        }).Length = itemList.Max();
                 }
 
                 this.TestParse();
@@ -506,7 +500,7 @@ namespace SmdrParserPlugin.Data
         /// The same field as Separator, but an edit here re-runs the test parse.
         /// </summary>
         [XmlIgnore]
-        public string SeparatoXaml
+        public string SeparatorXaml
         {
             get
             {

@@ -35,7 +35,7 @@ namespace SmdrParserPlugin.Data
             VarNameEnum _name,
             int _pos,
             string _separator,
-            int _lenght,
+            int _length,
             ValTypeEnum _valType = ValTypeEnum.str,
             List<FixedPositionItem> _varsArray = null) : base(_name, _pos, _valType)
         {
@@ -45,7 +45,7 @@ namespace SmdrParserPlugin.Data
                 this.m_varsArray = _varsArray;
             }
 
-            this.m_length = _lenght;
+            this.m_length = _length;
         }
 
         public DelimitedItem(VarNameEnum _name, int _pos, string _separator, int _length, ValTypeEnum _valType, FieldsTypeEnum _fieldType, 

@@ -23,7 +23,7 @@ namespace SmdrParserPlugin.Data
         /// until someone replaces it.
         /// </summary>
         private List<VarNameEnum> m_enableNameList =
-            new List<VarNameEnum>(((VarNameEnum[])Enum.GetValues(typeof(VarNameEnum))).Cast<VarNameEnum>());
+            new List<VarNameEnum>((VarNameEnum[])Enum.GetValues(typeof(VarNameEnum)));
 
         private string m_example;
 

@@ -172,15 +172,15 @@ namespace SmdrParserPlugin.Data
                     string digitless = digitsRegex.Replace( m_format, string.Empty);
 
                     Regex digitRegex = new Regex(@"\[[0-9,]+\]");
-                    MatchCollection mc1 = digitRegex.Matches(m_format);
+                    MatchCollection intervals = digitRegex.Matches(m_format);
                     int interval = 0;
-                    (ParentBaseItem as FixedPositionItem).LengthXaml = digitless.Length;
-                    foreach (Match m in mc1)
+                    ParentBaseItem.LengthXaml = digitless.Length;
+                    foreach (Match m in intervals)
                     {
                         string intervalstr = m.Value.Trim('[', ']');
                         string[] arr = intervalstr.Split(',');
                         if (arr.Length > 1 ? int.TryParse(arr.Last(), out interval) : int.TryParse(arr.First(), out interval))
-                            (ParentBaseItem as FixedPositionItem).LengthXaml += interval;
+                            ParentBaseItem.LengthXaml += interval;
                     }
                     // A time format always turns regex mode off.
                     IsRegex = false;

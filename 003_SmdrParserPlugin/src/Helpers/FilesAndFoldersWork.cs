@@ -41,21 +41,21 @@ namespace SmdrParserPlugin.Helpers
         /// <returns>Path to a folder</returns>
         public static string GetBrowseFolderPath(string _title="")
         {
-            using (FolderBrowserDialog FD = new FolderBrowserDialog())
+            using (FolderBrowserDialog folderDialog = new FolderBrowserDialog())
             {
-                FD.SelectedPath = GetFolderPath();
+                folderDialog.SelectedPath = GetFolderPath();
 
                 if (!string.IsNullOrEmpty(_title))
-                    FD.Description = _title;
+                    folderDialog.Description = _title;
 
-                var dlgResult = FD.ShowDialog();
+                var dlgResult = folderDialog.ShowDialog();
                 // Returns null when the dialog is cancelled or closed without a result.
                 if ((dlgResult == System.Windows.Forms.DialogResult.Cancel) || (dlgResult == System.Windows.Forms.DialogResult.None))
                 {
                     return null;
                 }
 
-                return FD.SelectedPath;
+                return folderDialog.SelectedPath;
             }
         }
 
@@ -124,10 +124,10 @@ namespace SmdrParserPlugin.Helpers
 
         /// <summary>
         /// Lists file names relative to the configs folder, so a file in a subfolder keeps its
-        /// subfolder and GetConfigPath finds it again. Checks the one equal to _choosenPath,
+        /// subfolder and GetConfigPath finds it again. Checks the one equal to _chosenPath,
         /// compared case-sensitively. Returns null on any error.
         /// </summary>
-        public static List<SmdrCheckListItem> GetConfigPathes(string _choosenPath)
+        public static List<SmdrCheckListItem> GetConfigPathes(string _chosenPath)
         {
             try
             {
@@ -138,7 +138,7 @@ namespace SmdrParserPlugin.Helpers
                     foreach (var path in configPathes)
                     {
                         string confName = path.Substring(Environment.ExpandEnvironmentVariables(GetFolderPath()).Length).TrimStart('\\', '/').Trim();
-                        if (confName.Equals(_choosenPath))
+                        if (confName.Equals(_chosenPath))
                             fileNames.Add(new SmdrCheckListItem(confName, true));
                         else fileNames.Add(new SmdrCheckListItem(confName, false));
                     }
