@@ -33,7 +33,7 @@ namespace ParserConfigurator.ViewModel
             get { return m_logger; }
         }
         #endregion
-        private const string DEF_TIT = "New";
+        private const string DEFAULT_NAME = "New";
         private bool m_isEditMode;
         private bool m_newFieldMode;
         private bool m_lengthEnabled;
@@ -53,18 +53,18 @@ namespace ParserConfigurator.ViewModel
 
         private SmdrData m_smdrCopy;
         private Window m_wndSmdrPattern;
-        private BaseItem m_seletctedVar;
+        private BaseItem m_changedVar;
         private BaseItem m_selectedVar;
         private BaseItem m_highlightedItem;
 
         private BaseItem m_initialSelectedVar;
         private List<FieldsTypeEnum> m_callTypes;
         private List<VarNameEnum> m_namesChoice;
-        private List<SmdrCheckListItem> m_smdrCheckist;
+        private List<SmdrCheckListItem> m_smdrCheckList;
         private List<BaseItem> m_selectedVars;
         private int m_order;
         private SmdrCheckListItem m_editSmdr;
-        private BaseItem _newVar;
+        private BaseItem m_newVar;
         private bool m_sendMail;
         private bool m_isStandaloneMode;
 
@@ -77,9 +77,9 @@ namespace ParserConfigurator.ViewModel
         {
             SmdrCheckList = _smdrList;
             m_isNotNew = false;
-            GetCurrentOrder(DEF_TIT);
+            GetCurrentOrder(DEFAULT_NAME);
 
-            Smdr = Order == 0 ? new SmdrData(DEF_TIT) : new SmdrData(DEF_TIT + "[" + Order + "]");
+            Smdr = Order == 0 ? new SmdrData(DEFAULT_NAME) : new SmdrData(DEFAULT_NAME + "[" + Order + "]");
             m_wndSmdrPattern = _wndSmdrPattern;
             m_isStandaloneMode = isStandaloneMode;
             InitActions();
@@ -285,8 +285,8 @@ namespace ParserConfigurator.ViewModel
 
         public List<SmdrCheckListItem> SmdrCheckList
         {
-            get { return m_smdrCheckist; }
-            set { m_smdrCheckist = value; }
+            get { return m_smdrCheckList; }
+            set { m_smdrCheckList = value; }
         }
 
         public int Order
@@ -842,9 +842,8 @@ namespace ParserConfigurator.ViewModel
             _sb.Append("Duration:    {5}{0}");
             _sb.Append("StartTime:   {6}{0}");
             _sb.Append("EndTime:     {7}{0}");
-            string _value = string.Format(_sb.ToString(), Environment.NewLine, _tp.CallPartType, _tp.NearNum,
+            return string.Format(_sb.ToString(), Environment.NewLine, _tp.CallPartType, _tp.NearNum,
                                           _tp.FarNum, _tp.InternalLine, _tp.SpeechLength, _tp.StartTime, _tp.EndTime); // For windows, for Unix, it's "\n"
-            return _value;
         }
 
         /// <summary>
@@ -942,7 +941,7 @@ namespace ParserConfigurator.ViewModel
             char[] _testPackageChars = Smdr.TestPackage.ToCharArray();
             for (int _i = 0; _i < _testPackageChars.Length; ++_i)
             {
-                if (IsValidXmlChar(_testPackageChars[_i]))
+                if (IsInvalidXmlChar(_testPackageChars[_i]))
                 {
                     _testPackageChars[_i] = ' ';
                 }
@@ -955,7 +954,7 @@ namespace ParserConfigurator.ViewModel
         /// That includes other control characters, the surrogate code units U+D800 to U+DFFF, and
         /// U+FFFE and U+FFFF.
         /// </summary>
-        public static bool IsValidXmlChar(char _sign)
+        public static bool IsInvalidXmlChar(char _sign)
         {
             if (_sign == 0x9 ||
                 _sign == 0xA ||
@@ -999,17 +998,17 @@ namespace ParserConfigurator.ViewModel
         /// exact Name counts as 0. Example: entries "X" and "X[1]" give 0 and 1, so Order is 2.
         /// With no match, Order is 0.
         /// </summary>
-        private void GetCurrentOrder(string Name)
+        private void GetCurrentOrder(string _name)
         {
             List<int> _ordersList = new List<int>();
             _ordersList.Find(FindPredicate);
             foreach (SmdrCheckListItem _s in SmdrCheckList)
             {
-                if (_s.AtsName == Name)
+                if (_s.AtsName == _name)
                 {
                     _ordersList.Add(0);
                 }
-                else if (Regex.IsMatch(_s.AtsName, "^" + Regex.Escape(Name) + @"\[[0-9]+\]$"))
+                else if (Regex.IsMatch(_s.AtsName, "^" + Regex.Escape(_name) + @"\[[0-9]+\]$"))
                 {
                     Match _matches = Regex.Match(_s.AtsName, @"\[[0-9]+\]");
                     // Takes the digits between the brackets. For "X[12]" the match starts at index
@@ -1046,26 +1045,26 @@ namespace ParserConfigurator.ViewModel
         /// </summary>
         private List<BaseItem> ConvertItems(List<BaseItem> _vars, ParserTypeEnum _type)
         {
-            var _con = new List<BaseItem>();
+            var _converted = new List<BaseItem>();
             if (_vars != null)
             {
                 foreach (var _bi in _vars)
                 {
                     if (_type == ParserTypeEnum.FixedPosition)
                     {
-                        _con.Add((_bi is FixedPositionItem ? _bi : _bi.ConvertItem((ParserTypeEnum.FixedPosition))));
+                        _converted.Add((_bi is FixedPositionItem ? _bi : _bi.ConvertItem((ParserTypeEnum.FixedPosition))));
                     }
                     else if (_type == ParserTypeEnum.Delimited)
                     {
-                        _con.Add((_bi is DelimitedItem ? _bi : _bi.ConvertItem((ParserTypeEnum.Delimited))));
+                        _converted.Add((_bi is DelimitedItem ? _bi : _bi.ConvertItem((ParserTypeEnum.Delimited))));
                     }
                     else
                     {
-                        _con.Add(_bi.ConvertItem(_type));
+                        _converted.Add(_bi.ConvertItem(_type));
                     }
                 }
             }
-            return _con;
+            return _converted;
         }
 
         public void UpdateDisplayFields(BaseItem _item)
@@ -1128,7 +1127,7 @@ namespace ParserConfigurator.ViewModel
             }
             Smdr.DisplayFields = _resList;
             // Restores the item last stored by ChangeVar, not the current SelectedVar.
-            SelectedVar = m_seletctedVar;
+            SelectedVar = m_changedVar;
         }
 
         private void ChangeVar(BaseItem _value)
@@ -1137,22 +1136,22 @@ namespace ParserConfigurator.ViewModel
             {
                 if (_value is FixedPositionItem)
                 {
-                    m_seletctedVar = (FixedPositionItem)_value;
+                    m_changedVar = _value;
                 }
                 else
                 {
-                    m_seletctedVar = _value.ConvertItem(ParserTypeEnum.FixedPosition);
+                    m_changedVar = _value.ConvertItem(ParserTypeEnum.FixedPosition);
                 }
             }
             else
             {
                 if (_value is DelimitedItem)
                 {
-                    m_seletctedVar = (DelimitedItem)_value;
+                    m_changedVar = _value;
                 }
                 else
                 {
-                    m_seletctedVar = _value.ConvertItem(ParserTypeEnum.Delimited);
+                    m_changedVar = _value.ConvertItem(ParserTypeEnum.Delimited);
                 }
             }
 
@@ -1184,12 +1183,12 @@ namespace ParserConfigurator.ViewModel
         private void CheckEditing()
         {
             if (
-                (m_seletctedVar != null)
+                (m_changedVar != null)
                 && (!IsEditing)
                 && (IsSelected)
-                && (m_seletctedVar.EnumName == m_initialSelectedVar.EnumName)
-                && (m_seletctedVar.EnumName != VarNameEnum.Empty)
-                && (!m_seletctedVar.EqualsTo((m_initialSelectedVar))))
+                && (m_changedVar.EnumName == m_initialSelectedVar.EnumName)
+                && (m_changedVar.EnumName != VarNameEnum.Empty)
+                && (!m_changedVar.EqualsTo((m_initialSelectedVar))))
             {
                 IsEditing = true;
             }
@@ -1242,19 +1241,19 @@ namespace ParserConfigurator.ViewModel
         {
             if (Smdr.ParseType == ParserTypeEnum.FixedPosition)
             {
-                _newVar = new FixedPositionItem(VarNameEnum.Empty, 0, 1, CommonSeparator, ValTypeEnum.str, FieldsTypeEnum.Common, null, false, null, null, null);
+                m_newVar = new FixedPositionItem(VarNameEnum.Empty, 0, 1, CommonSeparator, ValTypeEnum.str, FieldsTypeEnum.Common, null, false, null, null, null);
             }
             else
             {
-                _newVar = new DelimitedItem { Separator = CommonSeparator };
+                m_newVar = new DelimitedItem { Separator = CommonSeparator };
             }
-            Smdr.FieldsArr.Where(a => a.FieldsType == FieldsTypeEnum.Common).FirstOrDefault().Vars.Add(_newVar);
-            _newVar.ParentSmdr = Smdr;
+            Smdr.FieldsArr.Where(a => a.FieldsType == FieldsTypeEnum.Common).FirstOrDefault().Vars.Add(m_newVar);
+            m_newVar.ParentSmdr = Smdr;
             Smdr.SetEnableNameList();
             var tmp = SortDisplayAsInGUI();
-            tmp.Add(_newVar);
+            tmp.Add(m_newVar);
             Smdr.DisplayFields = tmp;
-            SelectedVar = _newVar;
+            SelectedVar = m_newVar;
             DataGridScrollSelected();
         }
 
@@ -1544,7 +1543,7 @@ namespace ParserConfigurator.ViewModel
 
         private void MakeMail()
         {
-           var _mail = new SmdrParserPlugin.MailSender(FilesAndFoldersWork.GetPath(Smdr.ID,FilesAndFoldersWork.XML_EXT));
+           new SmdrParserPlugin.MailSender(FilesAndFoldersWork.GetPath(Smdr.ID,FilesAndFoldersWork.XML_EXT));
            System.Threading.Thread.Sleep(1000); // it wants to send some time... 
         }
 
