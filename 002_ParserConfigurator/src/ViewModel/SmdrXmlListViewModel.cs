@@ -37,7 +37,7 @@ namespace ParserConfigurator.ViewModel
 		private static readonly String ASTERISK = "AsteriskParser.Asterisk12DataParser";
 		private static readonly String CUSTOM_XML = "SmdrParserPlugin.SmdrParser";
 		private static readonly ILogTool m_logger = GetConfig();
-		private static HashSet<String> m_fixedFormats = new HashSet<String>();
+		private static HashSet<String> m_staticFileNames = new HashSet<String>();
 
 		private static ILogTool Log { get { return m_logger; } }
 
@@ -90,7 +90,7 @@ namespace ParserConfigurator.ViewModel
 
 		public Boolean IsStandaloneMode { get; set; } // standalone
 
-		public Boolean IsSMDRAnalyzereMode { get { return !IsStandaloneMode; } }
+		public Boolean IsSmdrAnalyzerMode { get { return !IsStandaloneMode; } }
 
 		public Boolean IsEdit
 		{
@@ -139,7 +139,7 @@ namespace ParserConfigurator.ViewModel
 			}
 		}
 
-		public static HashSet<String> StaticFileNames { get { return m_fixedFormats; } }
+		public static HashSet<String> StaticFileNames { get { return m_staticFileNames; } }
 
 		/// <summary>
 		/// Flags are written to the fields and announced together at the end, so bindings see one
@@ -312,15 +312,15 @@ namespace ParserConfigurator.ViewModel
 						{
 							if (filesToCopy.ContainsKey(item.Key))
 							{
-								var tmpStrm = item.Value as UnmanagedMemoryStream;
+								var resourceStream = item.Value as UnmanagedMemoryStream;
 								// Only entries stored as unmanaged streams are copied. Any other
 								// value type is skipped, and no default file is written for it.
-								if (tmpStrm != null)
+								if (resourceStream != null)
 								{
-									using (MemoryStream tmp = new MemoryStream())
+									using (MemoryStream content = new MemoryStream())
 									{
-										tmpStrm.CopyTo(tmp);
-										m_defaultXmlConfigResources.Add(filesToCopy[item.Key], tmp.ToArray());
+										resourceStream.CopyTo(content);
+										m_defaultXmlConfigResources.Add(filesToCopy[item.Key], content.ToArray());
 									}
 								}
 							}
@@ -396,7 +396,7 @@ namespace ParserConfigurator.ViewModel
 
 			LoadXmlList(false);
 
-			if (IsSMDRAnalyzereMode)
+			if (IsSmdrAnalyzerMode)
 			{
 				if (ConfigManager.Instance.ConfigParameters.SmdrType == ASTERISK)
 				{
@@ -429,9 +429,7 @@ namespace ParserConfigurator.ViewModel
 			// A reflection-only load lists the manifest resources without running the assembly's
 			// code. Standalone mode is true when any resource name starts with "costura.".
 			var asm = Assembly.ReflectionOnlyLoadFrom(Assembly.GetEntryAssembly().Location);
-			var tmp = asm.GetManifestResourceNames();
-			var result = tmp.Any(resource => resource.StartsWith("costura."));
-			return result;
+			return asm.GetManifestResourceNames().Any(resource => resource.StartsWith("costura."));
 		}
 
 		public ICommand CancelCommand
@@ -502,8 +500,8 @@ namespace ParserConfigurator.ViewModel
 
 				// The pattern window gets a copy of the list without the Asterisk entry, so
 				// SmdrList keeps it whatever the dialog's result.
-				var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, false, IsStandaloneMode);
-				var result = cr8w.ShowDialog();
+				var patternWindow = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, false, IsStandaloneMode);
+				var result = patternWindow.ShowDialog();
 
 				if (result != null && (bool)result)
 				{
@@ -519,8 +517,8 @@ namespace ParserConfigurator.ViewModel
 		private void CreateSmdrXml()
 		{
 			// a copy of the list without the Asterisk item
-			var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), null, true, IsStandaloneMode);
-			var result = cr8w.ShowDialog();
+			var patternWindow = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), null, true, IsStandaloneMode);
+			var result = patternWindow.ShowDialog();
 			if (result != null && (bool)result)
 			{
 				Log.Debug("CreateSmdrXml(): SmdrXml successfully created.");
@@ -554,8 +552,8 @@ namespace ParserConfigurator.ViewModel
 			var newSmdrData = ParserHelper.GetSmdrObject(FilesAndFoldersWork.GetConfigPath(SelectedItem.FileName));
 			if (newSmdrData != null)
 			{
-				// Drops the four-character ".xml" suffix, for example "Foo.xml" becomes "Foo".
-				newSmdrData.ID = SelectedItem.FileName.Substring(0, SelectedItem.FileName.Length - 4);
+				// Drops the ".xml" suffix, for example "Foo.xml" becomes "Foo".
+				newSmdrData.ID = SelectedItem.FileName.Substring(0, SelectedItem.FileName.Length - FilesAndFoldersWork.XML_EXT.Length);
 			}
 
 			if (newSmdrData == null)
@@ -564,11 +562,11 @@ namespace ParserConfigurator.ViewModel
 				newSmdrData = new SmdrData(SelectedItem.FileName.Replace(FilesAndFoldersWork.XML_EXT, ""));
 			}
 
-			var cr8w = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, true, IsStandaloneMode);
+			var patternWindow = new WndSmdrPattern(SmdrList.Where(s => s.FileName != Resources.AsteriskFile).ToList(), newSmdrData, true, IsStandaloneMode);
 			// The window may delete the file itself. The two-argument overload records which item
 			// to select afterwards.
-			cr8w.DeleteXml += RemoveXml;
-			var result = cr8w.ShowDialog();
+			patternWindow.DeleteXml += RemoveXml;
+			var result = patternWindow.ShowDialog();
 			if (result != null && (bool)result)
 			{
 				Log.Debug("ChangeSmdrXml(): SmdrXml {0} successfully changed.", SelectedItem.FileName);
@@ -586,7 +584,7 @@ namespace ParserConfigurator.ViewModel
 
 		private void SetSmdrXml()
 		{
-			if (IsSMDRAnalyzereMode)
+			if (IsSmdrAnalyzerMode)
 			{
 				try
 				{
@@ -770,21 +768,21 @@ namespace ParserConfigurator.ViewModel
 				return "";
 			}
 
-			var temp = SmdrList;
+			var previousList = SmdrList;
 			SmdrList = FilesAndFoldersWork.GetConfigPathes(SmdrParserPlugin.Properties.Settings.Default.XmlParserConfigsFolder);
 
 			foreach (var newItem in SmdrList)
 			{
-				var ok = false;
-				foreach (var prevItem in temp)
+				var found = false;
+				foreach (var prevItem in previousList)
 				{
 					if (newItem.FileName == prevItem.FileName)
 					{
-						ok = true;
+						found = true;
 						break;
 					}
 				}
-				if (!ok)
+				if (!found)
 				{
 					return newItem.FileName;
 				}

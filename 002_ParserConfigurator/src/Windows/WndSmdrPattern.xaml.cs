@@ -94,7 +94,7 @@ namespace ParserConfigurator.Windows
         {
             SmdrPatternViewModel vm = DataContext as SmdrPatternViewModel;
             // This skips repainting when the selected row is already the highlighted one.
-            if (vm != null && !string.IsNullOrWhiteSpace(vm.Smdr.TestPackage) && DataGrid.SelectedItem != (object)vm.HighLightedItem)
+            if (vm != null && !string.IsNullOrWhiteSpace(vm.Smdr.TestPackage) && DataGrid.SelectedItem != vm.HighLightedItem)
             {
                 HighLightItem();
             }
@@ -192,9 +192,9 @@ namespace ParserConfigurator.Windows
             return ListSortDirection.Ascending;
         }
 
-        private void DeleteXmlCall(string _throw, string _selected)
+        private void DeleteXmlCall(string _removeFile, string _selected)
         {
-            DeleteXml(_throw, _selected);
+            DeleteXml(_removeFile, _selected);
         }
 
         private void LoadTestPackageFromModel()
@@ -249,11 +249,11 @@ namespace ParserConfigurator.Windows
                     FixedPositionItem item = DataGrid.SelectedItem as FixedPositionItem;
                     SmdrPatternViewModel vm = DataContext as SmdrPatternViewModel;
                     // && binds tighter than ||. A WrongPosition field is never shown. A field tied
-                    // to another call type than the parsed one is skipped, unless its type is 0 or
-                    // it is Direction.
+                    // to another call type than the parsed one is skipped, unless it is Common or
+                    // Direction.
                     if (item.WrongCondition == ParserError.WrongPosition
                         || item.FieldsCallTypeModel != SmdrData.ParserDirectionConverter(vm.Smdr.ParseResult.CallPartType)
-                        && item.FieldsCallTypeModel != 0
+                        && item.FieldsCallTypeModel != FieldsTypeEnum.Common
                         && item.EnumName != VarNameEnum.Direction)
                     {
                         return;
@@ -272,7 +272,7 @@ namespace ParserConfigurator.Windows
                     SmdrPatternViewModel vm = DataContext as SmdrPatternViewModel;
                     if (item.WrongCondition == ParserError.WrongPosition
                         || item.FieldsCallTypeModel != SmdrData.ParserDirectionConverter(vm.Smdr.ParseResult.CallPartType)
-                        && item.FieldsCallTypeModel != 0
+                        && item.FieldsCallTypeModel != FieldsTypeEnum.Common
                         && item.EnumName != VarNameEnum.Direction)
                     {
                         return;
