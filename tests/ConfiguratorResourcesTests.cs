@@ -24,7 +24,7 @@ namespace SmdrParserPlugin.Tests
         public static string ConfiguratorExe()
         {
             DirectoryInfo output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            return Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "002_ParserConfigurator", "src", "bin", output.Parent.Name, output.Name, "ParserConfigurator.exe");
+            return Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "ParserConfigurator", "bin", output.Parent.Name, output.Name, "ParserConfigurator.exe");
         }
 
         [Fact]
