@@ -798,12 +798,12 @@ namespace ParserConfigurator.ViewModel
             // The type is unchanged here, so ChangeParserType is not run; the assignment only
             // raises the notification.
             ParserType = Smdr.ParseType;
-            var _fpFields = Smdr.FieldsArr.Where(x => x.FieldsType == FieldsTypeEnum.Common).FirstOrDefault();
-            if ((ParserType == ParserTypeEnum.Delimited) && (_fpFields != null) && (_fpFields.Vars.Count > 0))
+            var _commonFields = Smdr.FieldsArr.Where(x => x.FieldsType == FieldsTypeEnum.Common).FirstOrDefault();
+            if ((ParserType == ParserTypeEnum.Delimited) && (_commonFields != null) && (_commonFields.Vars.Count > 0))
             {
                 // This runs before ConvertItems, so the cast relies on the first Common item
                 // already being a DelimitedItem as loaded.
-                m_separator = ((DelimitedItem) _fpFields.Vars[0]).Separator;
+                m_separator = ((DelimitedItem) _commonFields.Vars[0]).Separator;
             }
             ConvertItems(Smdr.ParseType, true);
             GiveSmdrReferenceToChild();
